@@ -206,7 +206,7 @@ namespace OfficeShapeTool
                 for (int ni = 0; ni < Adjs.Count; ni++)
                 {
                     if (Adjs[ni].adjType == AdjType.TypeOther) { continue; }
-                    if (Adjs[ni].adjType == AdjType.TypeFixed || Adjs[ni].adjType == AdjType.TypeY || Adjs[ni].adjType == AdjType.TypeXY)
+                    if (Adjs[ni].adjType == AdjType.TypeX || Adjs[ni].adjType == AdjType.TypeY || Adjs[ni].adjType == AdjType.TypeXY)
                     {
                         xml += GetMerginedPoint(Adjs[ni].initX, 'X') + " ";
                         xml += GetMerginedPoint(Adjs[ni].initY, 'Y') + " ";
@@ -233,11 +233,11 @@ namespace OfficeShapeTool
                     // The first of the handle's two modifier slots; the second slot is this value
                     // plus one.
                     int edithandleid = adjsi[Adjs[ni].id] * 2;
-                    if (Adjs[ni].adjType == AdjType.TypeFixed || Adjs[ni].adjType == AdjType.TypeY || Adjs[ni].adjType == AdjType.TypeXY)
+                    if (Adjs[ni].adjType == AdjType.TypeX || Adjs[ni].adjType == AdjType.TypeY || Adjs[ni].adjType == AdjType.TypeXY)
                     {
                         // A fixed handle keeps its Y at the initial position, so it gets no
                         // adjmoveY equation.
-                        if (Adjs[ni].adjType == AdjType.TypeFixed)
+                        if (Adjs[ni].adjType == AdjType.TypeX)
                         {
                             xml += "<draw:equation draw:name=\"adjsiteY" + siteno + "\" draw:formula=\"" + GetMerginedPoint(Adjs[ni].initY, 'Y') + "\"/>\n";
                         }
@@ -466,13 +466,13 @@ namespace OfficeShapeTool
                 for (int ni = 0; ni < Adjs.Count; ni++)
                 {
                     int edithandleid = adjsi[Adjs[ni].id] * 2;
-                    if (Adjs[ni].adjType == AdjType.TypeFixed || Adjs[ni].adjType == AdjType.TypeY || Adjs[ni].adjType == AdjType.TypeXY)
+                    if (Adjs[ni].adjType == AdjType.TypeX || Adjs[ni].adjType == AdjType.TypeY || Adjs[ni].adjType == AdjType.TypeXY)
                     {
                         string handlepointX = "?adjsiteX" + adjsi[Adjs[ni].id];
                         string handlepointY = "?adjsiteY" + adjsi[Adjs[ni].id];
                         // A moving axis reads its modifier directly. A fixed axis points at its
                         // constant adjsite equation, so the handle stays on that line.
-                        if (Adjs[ni].adjType == AdjType.TypeFixed || Adjs[ni].adjType == AdjType.TypeXY)
+                        if (Adjs[ni].adjType == AdjType.TypeX || Adjs[ni].adjType == AdjType.TypeXY)
                         {
                             handlepointX = "$" + edithandleid;
                         }

@@ -27,7 +27,7 @@ namespace OfficeShapeTool
                 TopMergin = Math.Max(0.0, TopMergin - MerginUnit * 5.0);
                 for (int i = 0; i < Adjs.Count; i++)
                 {
-                    if (Adjs[i].adjType == AdjType.TypeNormal || Adjs[i].adjType == AdjType.TypeY || Adjs[i].adjType == AdjType.TypeXY)
+                    if (Adjs[i].adjType == AdjType.TypeX || Adjs[i].adjType == AdjType.TypeY || Adjs[i].adjType == AdjType.TypeXY)
                     {
                         // Coordinates are measured from the path's top-left corner, so the top
                         // edge of the frame sits at -TopMergin. Y-moving handles whose initial Y
@@ -93,7 +93,7 @@ namespace OfficeShapeTool
                 RightMergin = Math.Max(0.0, RightMergin - MerginUnit);
                 for (int i = 0; i < Adjs.Count; i++)
                 {
-                    if (Adjs[i].adjType == AdjType.TypeNormal || Adjs[i].adjType == AdjType.TypeY || Adjs[i].adjType == AdjType.TypeXY)
+                    if (Adjs[i].adjType == AdjType.TypeX || Adjs[i].adjType == AdjType.TypeY || Adjs[i].adjType == AdjType.TypeXY)
                     {
                         // The right edge of the frame is at PathPt.X + RightMergin in path
                         // coordinates.
@@ -152,7 +152,7 @@ namespace OfficeShapeTool
                 RightMergin = Math.Max(0.0, RightMergin - MerginUnit * 5.0);
                 for (int i = 0; i < Adjs.Count; i++)
                 {
-                    if (Adjs[i].adjType == AdjType.TypeNormal || Adjs[i].adjType == AdjType.TypeY || Adjs[i].adjType == AdjType.TypeXY)
+                    if (Adjs[i].adjType == AdjType.TypeX || Adjs[i].adjType == AdjType.TypeY || Adjs[i].adjType == AdjType.TypeXY)
                     {
                         Adjs[i].initX = Math.Min(Adjs[i].initX, PathPt.X + RightMergin);
                         if (CheckBoxA3.IsChecked == false)
@@ -207,7 +207,7 @@ namespace OfficeShapeTool
                 BottomMergin = Math.Max(0.0, BottomMergin - MerginUnit);
                 for (int i = 0; i < Adjs.Count; i++)
                 {
-                    if (Adjs[i].adjType == AdjType.TypeNormal || Adjs[i].adjType == AdjType.TypeY || Adjs[i].adjType == AdjType.TypeXY)
+                    if (Adjs[i].adjType == AdjType.TypeX || Adjs[i].adjType == AdjType.TypeY || Adjs[i].adjType == AdjType.TypeXY)
                     {
                         // The bottom edge of the frame is at PathPt.Y + BottomMergin.
                         Adjs[i].initY = Math.Min(Adjs[i].initY, PathPt.Y + BottomMergin);
@@ -263,7 +263,7 @@ namespace OfficeShapeTool
                 BottomMergin = Math.Max(0.0, BottomMergin - MerginUnit * 5.0);
                 for (int i = 0; i < Adjs.Count; i++)
                 {
-                    if (Adjs[i].adjType == AdjType.TypeNormal || Adjs[i].adjType == AdjType.TypeY || Adjs[i].adjType == AdjType.TypeXY)
+                    if (Adjs[i].adjType == AdjType.TypeX || Adjs[i].adjType == AdjType.TypeY || Adjs[i].adjType == AdjType.TypeXY)
                     {
                         Adjs[i].initY = Math.Min(Adjs[i].initY, PathPt.Y + BottomMergin);
                         if (CheckBoxA3.IsChecked == false)
@@ -318,7 +318,7 @@ namespace OfficeShapeTool
                 LeftMergin = Math.Max(0.0, LeftMergin - MerginUnit);
                 for (int i = 0; i < Adjs.Count; i++)
                 {
-                    if (Adjs[i].adjType == AdjType.TypeNormal || Adjs[i].adjType == AdjType.TypeY || Adjs[i].adjType == AdjType.TypeXY)
+                    if (Adjs[i].adjType == AdjType.TypeX || Adjs[i].adjType == AdjType.TypeY || Adjs[i].adjType == AdjType.TypeXY)
                     {
                         // The left edge of the frame is at -LeftMergin, so X-moving handles are
                         // pulled right onto it.
@@ -375,7 +375,7 @@ namespace OfficeShapeTool
                 LeftMergin = Math.Max(0.0, LeftMergin - MerginUnit * 5.0);
                 for (int i = 0; i < Adjs.Count; i++)
                 {
-                    if (Adjs[i].adjType == AdjType.TypeNormal || Adjs[i].adjType == AdjType.TypeY || Adjs[i].adjType == AdjType.TypeXY)
+                    if (Adjs[i].adjType == AdjType.TypeX || Adjs[i].adjType == AdjType.TypeY || Adjs[i].adjType == AdjType.TypeXY)
                     {
                         Adjs[i].initX = Math.Max(Adjs[i].initX, -LeftMergin);
                         if (CheckBoxA3.IsChecked == false)

@@ -453,7 +453,7 @@ namespace OfficeShapeTool
         {
             SpPoints spt = new SpPoints();
 
-            spt.adjType[0] = spt.adjType[1] = spt.adjType[2] = spt.adjType[3] = AdjType.TypeDefault;
+            spt.adjType[0] = spt.adjType[1] = spt.adjType[2] = spt.adjType[3] = AdjType.TypeX;
             spt.denomX[0] = spt.denomY[0] = spt.numeX[0] = spt.numeY[0] = 1;
             spt.denomX[1] = spt.denomY[1] = spt.numeX[1] = spt.numeY[1] = 1;
             spt.denomX[2] = spt.denomY[2] = spt.numeX[2] = spt.numeY[2] = 1;

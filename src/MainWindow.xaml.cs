@@ -316,7 +316,7 @@ namespace OfficeShapeTool
                     case 2:   // 直交座標調整モード
                         foreach (var adjs in Adjs)
                         {
-                            if (adjs.adjType == AdjType.TypeNon || adjs.adjType == AdjType.TypeY || adjs.adjType == AdjType.TypeXY)
+                            if (adjs.adjType == AdjType.TypeX || adjs.adjType == AdjType.TypeY || adjs.adjType == AdjType.TypeXY)
                             {
                                 DrawRect(new Point(adjs.initX, adjs.initY), System.Windows.Media.Brushes.Black);
                             }
@@ -564,7 +564,7 @@ namespace OfficeShapeTool
                             }
                             // Rectangular adjustments are drawn at initX, initY directly; any
                             // other type is converted from polar form like the handles on tab 3.
-                            if (spa.adjType == AdjType.TypeNon || spa.adjType == AdjType.TypeY || spa.adjType == AdjType.TypeXY)
+                            if (spa.adjType == AdjType.TypeX || spa.adjType == AdjType.TypeY || spa.adjType == AdjType.TypeXY)
                             {
                                 DrawRect(new Point(spa.initX, spa.initY), System.Windows.Media.Brushes.DarkOrange);
                             }
@@ -683,7 +683,7 @@ namespace OfficeShapeTool
                         ListBoxT1.ScrollIntoView(ListBoxT1.SelectedItem);
                         switch (adjs.adjType)
                         {
-                            case AdjType.TypeNon:
+                            case AdjType.TypeX:
                             case AdjType.TypeY:
                             case AdjType.TypeXY:
                                 ListBoxA1.Items.Add(adjs.id);
