@@ -205,7 +205,7 @@ namespace OfficeShapeTool
                 // must follow Adjs.
                 for (int ni = 0; ni < Adjs.Count; ni++)
                 {
-                    if (Adjs[ni].adjType == AdjType.TypeOther) { continue; }
+                    if (Adjs[ni].adjType == AdjType.TypeOther) { xml += "0 0 "; continue; }
                     if (Adjs[ni].adjType == AdjType.TypeX || Adjs[ni].adjType == AdjType.TypeY || Adjs[ni].adjType == AdjType.TypeXY)
                     {
                         xml += GetMerginedPoint(Adjs[ni].initX, 'X') + " ";

@@ -253,9 +253,6 @@ namespace OfficeShapeTool
                         // to an existing handle.
                         if (Cxns[i].adjType == AdjType.TypeAR)
                         {
-                            // A TypeAR connection with neither handle id set gets no connsite
-                            // guides here, yet cxnLst below still refers to them. Other adjTypes
-                            // that are not XY or Other are also not written here.
                             if (Cxns[i].ahIdX >= 0 || Cxns[i].ahIdY >= 0)
                             {
                                 var ahIdA = Cxns[i].ahIdX;

@@ -588,16 +588,13 @@ namespace OfficeShapeTool
                 }
                 // If the selected id is not in Cxns, the point stays at (0,0) and the angle at 0.
                 Point pt = new Point();
-                long ang = 0;
+                double ang = 0;
                 int id = int.Parse(ListBoxP1.SelectedItem.ToString());
                 foreach (SpCxns ui in Cxns)
                 {
                     if (id == ui.id)
                     {
-                        // The cast to long drops the fraction, so the angle shows whole steps
-                        // only. For example, slider 455 is stored as 2730000, shown as 45, and the
-                        // slider is reset to 450.
-                        ang = (long)(ui.ang / 60000.0);
+                        ang = ui.ang / 60000.0;
                         pt = ui.pt;
                         break;
                     }
@@ -610,7 +607,7 @@ namespace OfficeShapeTool
                 SliderP2.Value = 1000.0 * (pt.Y + TopMergin) / (PathPt.Y + TopMergin + BottomMergin);
                 TextBoxP2.Text = string.Format("{0:##0.0}", SliderP2.Value / 10.0);
                 SliderP3.Value = ang * 10.0;
-                TextBoxP3.Text = ang.ToString();
+                TextBoxP3.Text = string.Format("{0:##0.0}", ang);
                 ReDraw();
             }
             catch

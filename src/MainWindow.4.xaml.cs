@@ -34,12 +34,12 @@ namespace OfficeShapeTool
 
                 a.minX = -LeftMergin;
                 a.minY = -TopMergin;
-                a.maxX = this.PathPt.X + LeftMergin + RightMergin;
-                a.maxY = this.PathPt.Y + TopMergin + BottomMergin;
+                a.maxX = this.PathPt.X + RightMergin;
+                a.maxY = this.PathPt.Y + BottomMergin;
                 // Start sits at the frame centre. Example: PathPt.X 100, margins 10 and 10 gives
-                // maxX 120 and initX 120/2 - 10 = 50, the middle of the path.
-                a.initX = a.maxX / 2 - LeftMergin;
-                a.initY = a.maxY / 2 - TopMergin;
+                // minX -10, maxX 110 and initX (-10 + 110)/2 = 50, the middle of the path.
+                a.initX = (a.minX + a.maxX) / 2;
+                a.initY = (a.minY + a.maxY) / 2;
                 a.adjType = AdjType.TypeXY; //   X・Y調整ハンドル
 
                 // The handle goes into Adjs and both id lists together; the removal code relies on
@@ -301,6 +301,8 @@ namespace OfficeShapeTool
                                 this.Cxns[i].denomY = 1;
                                 this.Cxns[i].numeY = 1;
                             }
+                            if (this.Cxns[i].ahIdX == -1 && this.Cxns[i].ahIdY == -1)
+                                this.Cxns[i].adjType = AdjType.TypeOther;
                         }
                         for (int i = 0; i < this.Objs.Count; i++)
                         {
@@ -314,6 +316,8 @@ namespace OfficeShapeTool
                                         this.Objs[i].spt[j].denomY[k] = 1;
                                         this.Objs[i].spt[j].numeY[k] = 1;
                                     }
+                                    if (this.Objs[i].spt[j].ahIdX[k] == -1 && this.Objs[i].spt[j].ahIdY[k] == -1)
+                                        this.Objs[i].spt[j].adjType[k] = AdjType.TypeOther;
                                 }
                             }
                         }
@@ -906,6 +910,8 @@ namespace OfficeShapeTool
                                 this.Cxns[i].denomY = 1;
                                 this.Cxns[i].numeY = 1;
                             }
+                            if (this.Cxns[i].ahIdX == -1 && this.Cxns[i].ahIdY == -1)
+                                this.Cxns[i].adjType = AdjType.TypeOther;
                         }
                         for (int i = 0; i < this.Objs.Count; i++)
                         {
@@ -919,6 +925,8 @@ namespace OfficeShapeTool
                                         this.Objs[i].spt[j].denomY[k] = 1;
                                         this.Objs[i].spt[j].numeY[k] = 1;
                                     }
+                                    if (this.Objs[i].spt[j].ahIdX[k] == -1 && this.Objs[i].spt[j].ahIdY[k] == -1)
+                                        this.Objs[i].spt[j].adjType[k] = AdjType.TypeOther;
                                 }
                             }
                         }

@@ -724,7 +724,7 @@ namespace OfficeShapeTool
                                 }
                                 else
                                 {
-                                    ss.initX = GetGds2("adjvalueA" + ss.id.ToString()) / 60000;
+                                    ss.initX = GetGds2("adjvalueA" + ss.id.ToString()) / 60000.0;
                                     ss.initY = GetGds2("adjvalueR" + ss.id.ToString());
                                 }
 
@@ -761,9 +761,10 @@ namespace OfficeShapeTool
                                     }
                                 }
 
-                                // MaxAdjId always ends up as Adjs.Count - 1.
+                                // MaxAdjId ends up as the largest id read, so a deleted id is
+                                // never reused.
                                 Adjs.Add(ss);
-                                MaxAdjId++;
+                                MaxAdjId = Math.Max(MaxAdjId, ss.id);
 
                             }
                             break;
