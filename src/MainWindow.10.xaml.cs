@@ -288,7 +288,7 @@ namespace OfficeShapeTool
                 for (int ni = 0; ni < Cxns.Count; ni++)
                 {
                     string sno0 = ni.ToString();
-                    if (Cxns[ni].adjType == AdjType.TypeXY || Cxns[ni].adjType == AdjType.TypeOther)
+                    if (Cxns[ni].adjType != AdjType.TypeAR || (Cxns[ni].ahIdX < 0 && Cxns[ni].ahIdY < 0))
                     {
                         if (Cxns[ni].ahIdX >= 0)
                         {

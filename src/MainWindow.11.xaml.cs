@@ -55,7 +55,7 @@ namespace OfficeShapeTool
             bool bRet = double.TryParse((string)value, out dRet);
             // Text that cannot be read yields 0.
             if (bRet == false)
-                return (int)0;
+                return 0.0;
 
             // This is the inverse of Convert: "45.5" gives 455. More decimals are kept here than
             // Convert shows, so "45.55" gives 455.5 but displays again as "45.5".

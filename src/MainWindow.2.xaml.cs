@@ -217,8 +217,10 @@ namespace OfficeShapeTool
                     for (int i = 0; i < Cxns.Count; i++)
                     {
                         var suffix = i.ToString();
-                        if (Cxns[i].adjType == AdjType.TypeXY
-                         || Cxns[i].adjType == AdjType.TypeOther)
+                        // Every point except a linked polar one gets its connsite guides here, so
+                        // cxnLst never refers to a missing guide.
+                        if (Cxns[i].adjType != AdjType.TypeAR
+                         || (Cxns[i].ahIdX < 0 && Cxns[i].ahIdY < 0))
                         {
                             // A negative ahIdX means the X coordinate does not follow any handle
                             // and stays a fixed scaled point.

@@ -450,6 +450,15 @@ namespace OfficeShapeTool
             }
         }
 
+        private void TextBoxP3_PreviewKeyUp(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Return)
+            {
+                SliderP3.Focus();
+                TextBoxP3.Focus();
+            }
+        }
+
 
         private void ListBoxP1_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {

@@ -68,9 +68,9 @@ namespace OfficeShapeTool
                         obj1w.num = 1;
                     }
                     Gds2.Add("w", obj1w);
-                    // Exactly five pieces means the tag had two quoted values, w and h. Otherwise
-                    // h is set to 1.
-                    if (path.Length == 5)
+                    // When the second quoted value is h it is read, whatever attributes follow.
+                    // Otherwise h is set to 1.
+                    if (path.Length >= 5 && path[2].Trim() == "h=")
                     {
                         obj1h.id = -1;
                         obj1h.mode = 'Z';
@@ -165,7 +165,7 @@ namespace OfficeShapeTool
                     {
                         // Only the first line that contains the relationship id is used, and the
                         // search stops there whether or not a Target attribute is found on it.
-                        if (line.IndexOf(path[1]) >= 0)
+                        if (line.IndexOf("\"" + path[1] + "\"") >= 0)
                         {
                             char[] lineDelimiter = { ' ' };
                             string[] linepath = line.Split(lineDelimiter);
@@ -701,11 +701,11 @@ namespace OfficeShapeTool
                         tempObj.num = tempNum[0];
                         break;
                     case "pin":
-                        // For "pin", the value is the second operand, and only when it names a
-                        // guide; a literal number there leaves num as int.MinValue.
-                        if (Gds2.ContainsKey(tempObj.val2))
+                        // For "pin", the second operand is clamped between the first and the
+                        // third. For example, pin 0 150 100 gives 100.
+                        if (tempNum[0] != int.MinValue && tempNum[1] != int.MinValue && tempNum[2] != int.MinValue)
                         {
-                            tempObj.num = Gds2[tempObj.val2].num;
+                            tempObj.num = tempNum[1] < tempNum[0] ? tempNum[0] : Math.Min(tempNum[1], tempNum[2]);
                         }
                         break;
                     case "+-":

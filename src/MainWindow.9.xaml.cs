@@ -88,6 +88,7 @@ namespace OfficeShapeTool
             TextBoxP2.PreviewKeyUp += TextBoxP2_PreviewKeyUp;
             SliderP3.ValueChanged += SliderP3_ValueChanged;
             TextBoxP3.PreviewTextInput += TextBoxP1_PreviewTextInput;
+            TextBoxP3.PreviewKeyUp += TextBoxP3_PreviewKeyUp;
 
             ListBoxA1.SelectionChanged += ListBoxA1_SelectionChanged;
             ButtonAadd.Click += ButtonAadd_Click;
