@@ -10,13 +10,6 @@ using System.Windows.Documents;
 namespace OfficeShapeTool
 {
     /// <summary>
-    /// メインウィンドウ
-    /// </summary>
-    public partial class MainWindow : Window
-    {
-    }
-
-    /// <summary>
     /// スライダー変換
     /// </summary>
     [ValueConversion(typeof(double), typeof(string))]
