@@ -291,7 +291,7 @@ namespace OfficeShapeTool
                             numeY = Cxns[spCxnsi].numeY;
                             denomY = Cxns[spCxnsi].denomY;
                         }
-                        Window1 wd = new Window1(spa.adjType, numeX, denomX, numeY, denomY);
+                        RatioDialog wd = new RatioDialog(spa.adjType, numeX, denomX, numeY, denomY);
                         wd.Owner = Window.GetWindow(this);
                         // Values are written back only when the dialog is accepted. On cancel,
                         // nothing is changed.
@@ -345,7 +345,7 @@ namespace OfficeShapeTool
                             numeY = Objs[sid].spt[ssid].numeY[pid];
                             denomY = Objs[sid].spt[ssid].denomY[pid];
                         }
-                        Window1 wd = new Window1(spa.adjType, numeX, denomX, numeY, denomY);
+                        RatioDialog wd = new RatioDialog(spa.adjType, numeX, denomX, numeY, denomY);
                         wd.Owner = Window.GetWindow(this);
                         if (wd.ShowDialog() == true)
                         {

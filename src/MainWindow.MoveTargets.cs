@@ -828,7 +828,7 @@ namespace OfficeShapeTool
                     }
 
                     // The dialog gets the handle type so it can tell which axes apply.
-                    Window1 window = new Window1(wkAdjs.adjType, adjNeme, adjDenomX, adjNemeY, adjDenomY);
+                    RatioDialog window = new RatioDialog(wkAdjs.adjType, adjNeme, adjDenomX, adjNemeY, adjDenomY);
                     window.Owner = Window.GetWindow(this);
 
                     var ret = window.ShowDialog();
@@ -901,7 +901,7 @@ namespace OfficeShapeTool
                         adjDenomY = Objs[objIndex].spt[sptIndex].denomY[ptIndex];
 
                     }
-                    Window1 window = new Window1(wkAdjs.adjType, adjNeme, adjDenomX, adjNemeY, adjDenomY);
+                    RatioDialog window = new RatioDialog(wkAdjs.adjType, adjNeme, adjDenomX, adjNemeY, adjDenomY);
                     window.Owner = Window.GetWindow(this);
 
                     var ret = window.ShowDialog();

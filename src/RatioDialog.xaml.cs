@@ -6,14 +6,14 @@ using System.Windows.Input;
 namespace OfficeShapeTool
 {
     /// <summary>
-    /// Window1.xaml の相互作用ロジック
+    /// RatioDialog.xaml の相互作用ロジック
     /// </summary>
-    public partial class Window1 : Window
+    public partial class RatioDialog : Window
     {
         /// <summary>
         /// コンストラクタ
         /// </summary>
-        public Window1(AdjType type, int numeX, int denomX, int numeY, int denomY)
+        public RatioDialog(AdjType type, int numeX, int denomX, int numeY, int denomY)
         {
             InitializeComponent();
 
