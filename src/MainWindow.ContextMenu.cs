@@ -30,25 +30,25 @@ namespace OfficeShapeTool
                 }
                 if (RadioButtonT1.IsChecked == true && ListBoxT2.Items.Count > 0)
                 {
-                    int idxl = ListBoxT2.SelectedIndex;
+                    int orgIndex = ListBoxT2.SelectedIndex;
                     // The items are copied first because removing from ListBoxT2.Items while
                     // enumerating it would throw.
-                    List<object> cxpm0l = new List<object>();
-                    foreach (object vck in ListBoxT2.Items)
+                    List<object> lsItems = new List<object>();
+                    foreach (object item in ListBoxT2.Items)
                     {
-                        cxpm0l.Add(vck);
+                        lsItems.Add(item);
                     }
-                    foreach (var vck in cxpm0l)
+                    foreach (var item in lsItems)
                     {
                         foreach (SpCxns spCxns in Cxns)
                         {
                             // Connection ids are treated as unique, so the search stops at the
                             // first match.
-                            if (vck.ToString() == spCxns.id.ToString() && IsWithinArea(spCxns.pt))
+                            if (item.ToString() == spCxns.id.ToString() && IsWithinArea(spCxns.pt))
                             {
-                                ListBoxT3.Items.Add(vck);
-                                ListBoxT3.SelectedItem = vck;
-                                ListBoxT2.Items.Remove(vck);
+                                ListBoxT3.Items.Add(item);
+                                ListBoxT3.SelectedItem = item;
+                                ListBoxT2.Items.Remove(item);
                                 DrawRect(spCxns.pt, Brushes.Lime);
                                 break;
                             }
@@ -57,9 +57,9 @@ namespace OfficeShapeTool
                     // Keeps the cursor at the same position in the shrunken list, or on its last
                     // item. When the list is emptied, Count - 1 is -1 and the selection is
                     // cleared.
-                    if (ListBoxT2.Items.Count > idxl)
+                    if (ListBoxT2.Items.Count > orgIndex)
                     {
-                        ListBoxT2.SelectedIndex = idxl;
+                        ListBoxT2.SelectedIndex = orgIndex;
                     }
                     else
                     {
@@ -76,34 +76,34 @@ namespace OfficeShapeTool
                 // only its own lists.
                 if (RadioButtonT2.IsChecked == true && ListBoxT4.Items.Count > 0)
                 {
-                    int idxl = ListBoxT4.SelectedIndex;
-                    List<object> cxpm0l = new List<object>();
-                    foreach (object vck in ListBoxT4.Items)
+                    int orgIndex = ListBoxT4.SelectedIndex;
+                    List<object> lsItems = new List<object>();
+                    foreach (object item in ListBoxT4.Items)
                     {
-                        cxpm0l.Add(vck);
+                        lsItems.Add(item);
                     }
-                    foreach (var vck in cxpm0l)
+                    foreach (var item in lsItems)
                     {
-                        string vckstr = vck.ToString();
+                        string work = item.ToString();
                         // The item text is a fixed-width key. Character 0 is skipped, 1-2 give the
                         // shape index, 3-5 the segment index and 6 the point index. For example,
-                        // "P010032" gives sid 1, ssid 3 and pid 2. A key shorter than 7
-                        // characters, or one with non-digits in those places, throws and is
+                        // "P010032" gives objIndex 1, sptIndex 3 and ptIndex 2. A key shorter
+                        // than 7 characters, or one with non-digits in those places, throws and is
                         // reported below.
-                        int sid = System.Int32.Parse(vckstr.Substring(1, 2));
-                        int ssid = System.Int32.Parse(vckstr.Substring(3, 3));
-                        int pid = System.Int32.Parse(vckstr.Substring(6, 1));
-                        if (IsWithinArea(Objs[sid].spt[ssid].pt[pid]))
+                        int objIndex = int.Parse(work.Substring(1, 2));
+                        int sptIndex = int.Parse(work.Substring(3, 3));
+                        int ptIndex = int.Parse(work.Substring(6, 1));
+                        if (IsWithinArea(Objs[objIndex].spt[sptIndex].pt[ptIndex]))
                         {
-                            DrawRect(Objs[sid].spt[ssid].pt[pid], Brushes.Lime);
-                            ListBoxT5.Items.Add(vck);
-                            ListBoxT5.SelectedItem = vck;
-                            ListBoxT4.Items.Remove(vck);
+                            DrawRect(Objs[objIndex].spt[sptIndex].pt[ptIndex], Brushes.Lime);
+                            ListBoxT5.Items.Add(item);
+                            ListBoxT5.SelectedItem = item;
+                            ListBoxT4.Items.Remove(item);
                         }
                     }
-                    if (ListBoxT4.Items.Count > idxl)
+                    if (ListBoxT4.Items.Count > orgIndex)
                     {
-                        ListBoxT4.SelectedIndex = idxl;
+                        ListBoxT4.SelectedIndex = orgIndex;
                     }
                     else
                     {
@@ -122,9 +122,9 @@ namespace OfficeShapeTool
                 }
                 this.SelectAreaSt.X = this.SelectAreaSt.Y = -1;
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                MessageBox.Show(ex1.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(ex.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         private void ContextMenuItem2_Click(object sender, RoutedEventArgs e)
@@ -145,29 +145,29 @@ namespace OfficeShapeTool
                 }
                 if (RadioButtonT1.IsChecked == true && ListBoxT3.Items.Count > 0)
                 {
-                    int idxl = ListBoxT3.SelectedIndex;
-                    List<object> cxpm0l = new List<object>();
-                    foreach (object vck in ListBoxT3.Items)
+                    int orgIndex = ListBoxT3.SelectedIndex;
+                    List<object> lsItems = new List<object>();
+                    foreach (object item in ListBoxT3.Items)
                     {
-                        cxpm0l.Add(vck);
+                        lsItems.Add(item);
                     }
-                    foreach (var vck in cxpm0l)
+                    foreach (var item in lsItems)
                     {
                         foreach (SpCxns spCxns in Cxns)
                         {
-                            if (vck.ToString() == spCxns.id.ToString() && IsWithinArea(spCxns.pt))
+                            if (item.ToString() == spCxns.id.ToString() && IsWithinArea(spCxns.pt))
                             {
-                                ListBoxT2.Items.Add(vck);
-                                ListBoxT2.SelectedItem = vck;
-                                ListBoxT3.Items.Remove(vck);
+                                ListBoxT2.Items.Add(item);
+                                ListBoxT2.SelectedItem = item;
+                                ListBoxT3.Items.Remove(item);
                                 DrawRect(spCxns.pt, Brushes.Black);
                                 break;
                             }
                         }
                     }
-                    if (ListBoxT3.Items.Count > idxl)
+                    if (ListBoxT3.Items.Count > orgIndex)
                     {
-                        ListBoxT3.SelectedIndex = idxl;
+                        ListBoxT3.SelectedIndex = orgIndex;
                     }
                     else
                     {
@@ -180,38 +180,38 @@ namespace OfficeShapeTool
                 }
                 if (RadioButtonT2.IsChecked == true && ListBoxT5.Items.Count > 0)
                 {
-                    int idxl = ListBoxT5.SelectedIndex;
-                    List<object> cxpm0l = new List<object>();
-                    foreach (object vck in ListBoxT5.Items)
+                    int orgIndex = ListBoxT5.SelectedIndex;
+                    List<object> lsItems = new List<object>();
+                    foreach (object item in ListBoxT5.Items)
                     {
-                        cxpm0l.Add(vck);
+                        lsItems.Add(item);
                     }
-                    foreach (var vck in cxpm0l)
+                    foreach (var item in lsItems)
                     {
-                        string vckstr = vck.ToString();
-                        int sid = System.Int32.Parse(vckstr.Substring(1, 2));
-                        int ssid = System.Int32.Parse(vckstr.Substring(3, 3));
-                        int pid = System.Int32.Parse(vckstr.Substring(6, 1));
-                        if (IsWithinArea(Objs[sid].spt[ssid].pt[pid]))
+                        string work = item.ToString();
+                        int objIndex = int.Parse(work.Substring(1, 2));
+                        int sptIndex = int.Parse(work.Substring(3, 3));
+                        int ptIndex = int.Parse(work.Substring(6, 1));
+                        if (IsWithinArea(Objs[objIndex].spt[sptIndex].pt[ptIndex]))
                         {
                             // Points 1 and 2 of a Bezier segment are control points and go back to
                             // their own light-blue marker rather than black.
-                            if ((pid == 1 || pid == 2) && Objs[sid].spt[ssid].type == Type.TypeBezier)
+                            if ((ptIndex == 1 || ptIndex == 2) && Objs[objIndex].spt[sptIndex].type == Type.TypeBezier)
                             {
-                                DrawRect(Objs[sid].spt[ssid].pt[pid], Brushes.LightSkyBlue);
+                                DrawRect(Objs[objIndex].spt[sptIndex].pt[ptIndex], Brushes.LightSkyBlue);
                             }
                             else
                             {
-                                DrawRect(Objs[sid].spt[ssid].pt[pid], Brushes.Black);
+                                DrawRect(Objs[objIndex].spt[sptIndex].pt[ptIndex], Brushes.Black);
                             }
-                            ListBoxT4.Items.Add(vck);
-                            ListBoxT4.SelectedItem = vck;
-                            ListBoxT5.Items.Remove(vck);
+                            ListBoxT4.Items.Add(item);
+                            ListBoxT4.SelectedItem = item;
+                            ListBoxT5.Items.Remove(item);
                         }
                     }
-                    if (ListBoxT5.Items.Count > idxl)
+                    if (ListBoxT5.Items.Count > orgIndex)
                     {
-                        ListBoxT5.SelectedIndex = idxl;
+                        ListBoxT5.SelectedIndex = orgIndex;
                     }
                     else
                     {
@@ -228,9 +228,9 @@ namespace OfficeShapeTool
                 }
                 this.SelectAreaSt.X = this.SelectAreaSt.Y = -1;
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                MessageBox.Show(ex1.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(ex.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         private void ContextMenuItem3_Click(object sender, RoutedEventArgs e)
@@ -250,60 +250,59 @@ namespace OfficeShapeTool
                 {
                     return;
                 }
-                SpAdjs spa = new SpAdjs();
                 // The ListBoxT1 entry text is the numeric id of the adjustment handle.
-                int adjid = System.Int32.Parse(ListBoxT1.SelectedItem.ToString());
-                spa = Adjs[this.GetAdjById(adjid)];
+                int selId = int.Parse(ListBoxT1.SelectedItem.ToString());
+                SpAdjs wkAdjs = Adjs[this.GetAdjById(selId)];
                 // The dialog starts at 1/1 for both axes unless exactly one item is selected.
                 int numeX = 1, denomX = 1, numeY = 1, denomY = 1;
                 if (RadioButtonT1.IsChecked == true && ListBoxT3.Items.Count > 0)
                 {
-                    List<object> cxpm0l = new List<object>();
+                    List<object> lsItems = new List<object>();
                     // Nothing is removed here, so the assigned list is enumerated directly.
-                    foreach (object vck in ListBoxT3.Items)
+                    foreach (object item in ListBoxT3.Items)
                     {
                         foreach (SpCxns spCxns in Cxns)
                         {
-                            if (vck.ToString() == spCxns.id.ToString() && IsWithinArea(spCxns.pt))
+                            if (item.ToString() == spCxns.id.ToString() && IsWithinArea(spCxns.pt))
                             {
-                                cxpm0l.Add(vck);
+                                lsItems.Add(item);
                                 break;
                             }
                         }
                     }
-                    if (cxpm0l.Count > 0)
+                    if (lsItems.Count > 0)
                     {
                         // With a single item, its current fractions prefill the dialog. With
                         // several, the shared entry starts from 1/1 and overwrites all of them.
-                        if (cxpm0l.Count == 1)
+                        if (lsItems.Count == 1)
                         {
-                            int spCxnsi = 0;
+                            int cxnsIndex = 0;
                             for (int i = 0; i < Cxns.Count; i++)
                             {
-                                if (cxpm0l[0].ToString() == Cxns[i].id.ToString())
+                                if (lsItems[0].ToString() == Cxns[i].id.ToString())
                                 {
-                                    spCxnsi = i;
+                                    cxnsIndex = i;
                                     break;
                                 }
                             }
-                            numeX = Cxns[spCxnsi].numeX;
-                            denomX = Cxns[spCxnsi].denomX;
-                            numeY = Cxns[spCxnsi].numeY;
-                            denomY = Cxns[spCxnsi].denomY;
+                            numeX = Cxns[cxnsIndex].numeX;
+                            denomX = Cxns[cxnsIndex].denomX;
+                            numeY = Cxns[cxnsIndex].numeY;
+                            denomY = Cxns[cxnsIndex].denomY;
                         }
-                        RatioDialog wd = new RatioDialog(spa.adjType, numeX, denomX, numeY, denomY);
-                        wd.Owner = Window.GetWindow(this);
+                        RatioDialog window = new RatioDialog(wkAdjs.adjType, numeX, denomX, numeY, denomY);
+                        window.Owner = Window.GetWindow(this);
                         // Values are written back only when the dialog is accepted. On cancel,
                         // nothing is changed.
-                        if (wd.ShowDialog() == true)
+                        if (window.ShowDialog() == true)
                         {
-                            (numeX, denomX, numeY, denomY) = wd.GetValues();
+                            (numeX, denomX, numeY, denomY) = window.GetValues();
                             // Every collected item gets the same four values.
-                            foreach (var vck in cxpm0l)
+                            foreach (var item in lsItems)
                             {
                                 for (int i = 0; i < Cxns.Count; i++)
                                 {
-                                    if (vck.ToString() == Cxns[i].id.ToString())
+                                    if (item.ToString() == Cxns[i].id.ToString())
                                     {
                                         Cxns[i].numeX = numeX;
                                         Cxns[i].denomX = denomX;
@@ -318,48 +317,48 @@ namespace OfficeShapeTool
                 }
                 if (RadioButtonT2.IsChecked == true && ListBoxT5.Items.Count > 0)
                 {
-                    List<object> cxpm0l = new List<object>();
-                    foreach (object vck in ListBoxT5.Items)
+                    List<object> lsItems = new List<object>();
+                    foreach (object item in ListBoxT5.Items)
                     {
-                        string vckstr = vck.ToString();
-                        int sid = System.Int32.Parse(vckstr.Substring(1, 2));
-                        int ssid = System.Int32.Parse(vckstr.Substring(3, 3));
-                        int pid = System.Int32.Parse(vckstr.Substring(6, 1));
-                        if (IsWithinArea(Objs[sid].spt[ssid].pt[pid]))
+                        string work = item.ToString();
+                        int objIndex = int.Parse(work.Substring(1, 2));
+                        int sptIndex = int.Parse(work.Substring(3, 3));
+                        int ptIndex = int.Parse(work.Substring(6, 1));
+                        if (IsWithinArea(Objs[objIndex].spt[sptIndex].pt[ptIndex]))
                         {
-                            cxpm0l.Add(vck);
+                            lsItems.Add(item);
                         }
                     }
-                    if (cxpm0l.Count > 0)
+                    if (lsItems.Count > 0)
                     {
-                        if (cxpm0l.Count == 1)
+                        if (lsItems.Count == 1)
                         {
-                            string vckstr = cxpm0l[0].ToString();
-                            int sid = System.Int32.Parse(vckstr.Substring(1, 2));
-                            int ssid = System.Int32.Parse(vckstr.Substring(3, 3));
-                            int pid = System.Int32.Parse(vckstr.Substring(6, 1));
-                            // Path fractions are stored per point, indexed by pid inside the
+                            string work = lsItems[0].ToString();
+                            int objIndex = int.Parse(work.Substring(1, 2));
+                            int sptIndex = int.Parse(work.Substring(3, 3));
+                            int ptIndex = int.Parse(work.Substring(6, 1));
+                            // Path fractions are stored per point, indexed by ptIndex inside the
                             // segment.
-                            numeX = Objs[sid].spt[ssid].numeX[pid];
-                            denomX = Objs[sid].spt[ssid].denomX[pid];
-                            numeY = Objs[sid].spt[ssid].numeY[pid];
-                            denomY = Objs[sid].spt[ssid].denomY[pid];
+                            numeX = Objs[objIndex].spt[sptIndex].numeX[ptIndex];
+                            denomX = Objs[objIndex].spt[sptIndex].denomX[ptIndex];
+                            numeY = Objs[objIndex].spt[sptIndex].numeY[ptIndex];
+                            denomY = Objs[objIndex].spt[sptIndex].denomY[ptIndex];
                         }
-                        RatioDialog wd = new RatioDialog(spa.adjType, numeX, denomX, numeY, denomY);
-                        wd.Owner = Window.GetWindow(this);
-                        if (wd.ShowDialog() == true)
+                        RatioDialog window = new RatioDialog(wkAdjs.adjType, numeX, denomX, numeY, denomY);
+                        window.Owner = Window.GetWindow(this);
+                        if (window.ShowDialog() == true)
                         {
-                            (numeX, denomX, numeY, denomY) = wd.GetValues();
-                            foreach (var vck in cxpm0l)
+                            (numeX, denomX, numeY, denomY) = window.GetValues();
+                            foreach (var item in lsItems)
                             {
-                                string vckstr = vck.ToString();
-                                int sid = System.Int32.Parse(vckstr.Substring(1, 2));
-                                int ssid = System.Int32.Parse(vckstr.Substring(3, 3));
-                                int pid = System.Int32.Parse(vckstr.Substring(6, 1));
-                                Objs[sid].spt[ssid].numeX[pid] = numeX;
-                                Objs[sid].spt[ssid].denomX[pid] = denomX;
-                                Objs[sid].spt[ssid].numeY[pid] = numeY;
-                                Objs[sid].spt[ssid].denomY[pid] = denomY;
+                                string work = item.ToString();
+                                int objIndex = int.Parse(work.Substring(1, 2));
+                                int sptIndex = int.Parse(work.Substring(3, 3));
+                                int ptIndex = int.Parse(work.Substring(6, 1));
+                                Objs[objIndex].spt[sptIndex].numeX[ptIndex] = numeX;
+                                Objs[objIndex].spt[sptIndex].denomX[ptIndex] = denomX;
+                                Objs[objIndex].spt[sptIndex].numeY[ptIndex] = numeY;
+                                Objs[objIndex].spt[sptIndex].denomY[ptIndex] = denomY;
                             }
                         }
                     }
@@ -371,9 +370,9 @@ namespace OfficeShapeTool
                 }
                 this.SelectAreaSt.X = this.SelectAreaSt.Y = -1;
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                MessageBox.Show(ex1.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(ex.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
     }

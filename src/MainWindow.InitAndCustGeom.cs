@@ -42,196 +42,195 @@ namespace OfficeShapeTool
                     return;
                 }
 
-                SpAdjs as1 = new SpAdjs();
                 // List items are handle ids, not list positions, so the handle is looked up by id.
-                int q1 = int.Parse(ListBoxT1.SelectedItem.ToString());
-                as1 = Adjs[GetAdjById(q1)];
+                int selId = int.Parse(ListBoxT1.SelectedItem.ToString());
+                SpAdjs wkAdjs = Adjs[GetAdjById(selId)];
 
-                foreach (var a1 in ListBoxT2.Items)
+                foreach (var item in ListBoxT2.Items)
                 {
                     // Connection points are matched by their id text, so an id that is not in Cxns
                     // is skipped without an error.
-                    for (int q2 = 0; q2 < Cxns.Count; q2++)
+                    for (int ix = 0; ix < Cxns.Count; ix++)
                     {
-                        if (a1.ToString() == Cxns[q2].id.ToString())
+                        if (item.ToString() == Cxns[ix].id.ToString())
                         {
                             // Unbinding clears only the axes the chosen handle drives and resets
                             // their ratio to 1/1. A point bound on the other axis keeps that
                             // binding.
-                            switch (as1.adjType)
+                            switch (wkAdjs.adjType)
                             {
                                 case AdjType.TypeX:
                                 case AdjType.TypeA:
-                                    Cxns[q2].ahIdX = -1;
-                                    Cxns[q2].denomX = 1;
-                                    Cxns[q2].numeX = 1;
+                                    Cxns[ix].ahIdX = -1;
+                                    Cxns[ix].denomX = 1;
+                                    Cxns[ix].numeX = 1;
                                     break;
                                 case AdjType.TypeY:
                                 case AdjType.TypeR:
-                                    Cxns[q2].ahIdY = -1;
-                                    Cxns[q2].denomY = 1;
-                                    Cxns[q2].numeY = 1;
+                                    Cxns[ix].ahIdY = -1;
+                                    Cxns[ix].denomY = 1;
+                                    Cxns[ix].numeY = 1;
                                     break;
                                 case AdjType.TypeXY:
                                 case AdjType.TypeAR:
-                                    Cxns[q2].ahIdX = -1;
-                                    Cxns[q2].denomX = 1;
-                                    Cxns[q2].numeX = 1;
-                                    Cxns[q2].ahIdY = -1;
-                                    Cxns[q2].denomY = 1;
-                                    Cxns[q2].numeY = 1;
+                                    Cxns[ix].ahIdX = -1;
+                                    Cxns[ix].denomX = 1;
+                                    Cxns[ix].numeX = 1;
+                                    Cxns[ix].ahIdY = -1;
+                                    Cxns[ix].denomY = 1;
+                                    Cxns[ix].numeY = 1;
                                     break;
                             }
 
                             // A point counts as unbound only when neither axis refers to a handle
                             // any more.
-                            if (Cxns[q2].ahIdX == -1 && Cxns[q2].ahIdY == -1)
+                            if (Cxns[ix].ahIdX == -1 && Cxns[ix].ahIdY == -1)
                             {
-                                Cxns[q2].adjType = AdjType.TypeOther;
+                                Cxns[ix].adjType = AdjType.TypeOther;
                             }
                         }
                     }
                 }
 
-                foreach (var a1 in ListBoxT3.Items)
+                foreach (var item in ListBoxT3.Items)
                 {
-                    for (int q2 = 0; q2 < Cxns.Count; q2++)
+                    for (int ix = 0; ix < Cxns.Count; ix++)
                     {
-                        if (a1.ToString() == Cxns[q2].id.ToString())
+                        if (item.ToString() == Cxns[ix].id.ToString())
                         {
                             // Binding a single-axis handle sets only that axis, but the point type
                             // still becomes the two-axis type (XY or AR). A binding already on the
                             // other axis is kept. Binding leaves numeX/denomX and numeY/denomY as
                             // they are.
-                            switch (as1.adjType)
+                            switch (wkAdjs.adjType)
                             {
                                 case AdjType.TypeX:
-                                    Cxns[q2].adjType = AdjType.TypeXY;
-                                    Cxns[q2].ahIdX = as1.id;
+                                    Cxns[ix].adjType = AdjType.TypeXY;
+                                    Cxns[ix].ahIdX = wkAdjs.id;
                                     break;
                                 case AdjType.TypeY:
-                                    Cxns[q2].adjType = AdjType.TypeXY;
-                                    Cxns[q2].ahIdY = as1.id;
+                                    Cxns[ix].adjType = AdjType.TypeXY;
+                                    Cxns[ix].ahIdY = wkAdjs.id;
                                     break;
                                 case AdjType.TypeXY:
-                                    Cxns[q2].adjType = AdjType.TypeXY;
-                                    Cxns[q2].ahIdX = as1.id;
-                                    Cxns[q2].ahIdY = as1.id;
+                                    Cxns[ix].adjType = AdjType.TypeXY;
+                                    Cxns[ix].ahIdX = wkAdjs.id;
+                                    Cxns[ix].ahIdY = wkAdjs.id;
                                     break;
                                 case AdjType.TypeA:
-                                    Cxns[q2].adjType = AdjType.TypeAR;
-                                    Cxns[q2].ahIdX = as1.id;
+                                    Cxns[ix].adjType = AdjType.TypeAR;
+                                    Cxns[ix].ahIdX = wkAdjs.id;
                                     break;
                                 case AdjType.TypeR:
-                                    Cxns[q2].adjType = AdjType.TypeAR;
-                                    Cxns[q2].ahIdY = as1.id;
+                                    Cxns[ix].adjType = AdjType.TypeAR;
+                                    Cxns[ix].ahIdY = wkAdjs.id;
                                     break;
                                 case AdjType.TypeAR:
-                                    Cxns[q2].adjType = AdjType.TypeAR;
-                                    Cxns[q2].ahIdX = as1.id;
-                                    Cxns[q2].ahIdY = as1.id;
+                                    Cxns[ix].adjType = AdjType.TypeAR;
+                                    Cxns[ix].ahIdX = wkAdjs.id;
+                                    Cxns[ix].ahIdY = wkAdjs.id;
                                     break;
                             }
                         }
                     }
                 }
 
-                foreach (var a1 in ListBoxT4.Items)
+                foreach (var item in ListBoxT4.Items)
                 {
                     // Path point items use a fixed-width text layout. Position 0 is skipped.
                     // Positions 1-2 are the object index, 3-5 are the segment index within that
                     // object, and 6 is the point slot inside the segment. For example, "P011023"
                     // gives object 1, segment 102 and slot 3. Shorter or non-numeric text throws,
                     // and the catch below reports it.
-                    string s = a1.ToString();
+                    string s = item.ToString();
 
-                    int p1 = int.Parse(s.Substring(1, 2));
-                    int p2 = int.Parse(s.Substring(3, 3));
-                    int p3 = int.Parse(s.Substring(6, 1));
+                    int objIndex = int.Parse(s.Substring(1, 2));
+                    int sptIndex = int.Parse(s.Substring(3, 3));
+                    int ptIndex = int.Parse(s.Substring(6, 1));
 
                     // Same per-axis reset as for connection points, applied to one point slot of a
                     // path segment.
-                    switch (as1.adjType)
+                    switch (wkAdjs.adjType)
                     {
                         case AdjType.TypeX:
                         case AdjType.TypeA:
-                            Objs[p1].spt[p2].ahIdX[p3] = -1;
-                            Objs[p1].spt[p2].denomX[p3] = 1;
-                            Objs[p1].spt[p2].numeX[p3] = 1;
+                            Objs[objIndex].spt[sptIndex].ahIdX[ptIndex] = -1;
+                            Objs[objIndex].spt[sptIndex].denomX[ptIndex] = 1;
+                            Objs[objIndex].spt[sptIndex].numeX[ptIndex] = 1;
                             break;
                         case AdjType.TypeY:
                         case AdjType.TypeR:
-                            Objs[p1].spt[p2].ahIdY[p3] = -1;
-                            Objs[p1].spt[p2].denomY[p3] = 1;
-                            Objs[p1].spt[p2].numeY[p3] = 1;
+                            Objs[objIndex].spt[sptIndex].ahIdY[ptIndex] = -1;
+                            Objs[objIndex].spt[sptIndex].denomY[ptIndex] = 1;
+                            Objs[objIndex].spt[sptIndex].numeY[ptIndex] = 1;
                             break;
                         case AdjType.TypeXY:
                         case AdjType.TypeAR:
-                            Objs[p1].spt[p2].ahIdX[p3] = -1;
-                            Objs[p1].spt[p2].denomX[p3] = 1;
-                            Objs[p1].spt[p2].numeX[p3] = 1;
-                            Objs[p1].spt[p2].ahIdY[p3] = -1;
-                            Objs[p1].spt[p2].denomY[p3] = 1;
-                            Objs[p1].spt[p2].numeY[p3] = 1;
+                            Objs[objIndex].spt[sptIndex].ahIdX[ptIndex] = -1;
+                            Objs[objIndex].spt[sptIndex].denomX[ptIndex] = 1;
+                            Objs[objIndex].spt[sptIndex].numeX[ptIndex] = 1;
+                            Objs[objIndex].spt[sptIndex].ahIdY[ptIndex] = -1;
+                            Objs[objIndex].spt[sptIndex].denomY[ptIndex] = 1;
+                            Objs[objIndex].spt[sptIndex].numeY[ptIndex] = 1;
                             break;
                     }
 
                     // The slot becomes TypeOther only when both of its axes are free.
-                    if (Objs[p1].spt[p2].ahIdX[p3] == -1 && Objs[p1].spt[p2].ahIdY[p3] == -1)
+                    if (Objs[objIndex].spt[sptIndex].ahIdX[ptIndex] == -1 && Objs[objIndex].spt[sptIndex].ahIdY[ptIndex] == -1)
                     {
-                        Objs[p1].spt[p2].adjType[p3] = AdjType.TypeOther;
+                        Objs[objIndex].spt[sptIndex].adjType[ptIndex] = AdjType.TypeOther;
                     }
 
                 }
 
-                foreach (var a1 in ListBoxT5.Items)
+                foreach (var item in ListBoxT5.Items)
                 {
-                    string s = a1.ToString();
+                    string s = item.ToString();
 
-                    int p1 = int.Parse(s.Substring(1, 2));
-                    int p2 = int.Parse(s.Substring(3, 3));
-                    int p3 = int.Parse(s.Substring(6, 1));
+                    int objIndex = int.Parse(s.Substring(1, 2));
+                    int sptIndex = int.Parse(s.Substring(3, 3));
+                    int ptIndex = int.Parse(s.Substring(6, 1));
 
                     // Same binding rule as for connection points. Single-axis handles promote the
                     // slot to XY or AR and keep the other axis as it is.
-                    switch (as1.adjType)
+                    switch (wkAdjs.adjType)
                     {
                         case AdjType.TypeX:
-                            Objs[p1].spt[p2].adjType[p3] = AdjType.TypeXY;
-                            Objs[p1].spt[p2].ahIdX[p3] = as1.id;
+                            Objs[objIndex].spt[sptIndex].adjType[ptIndex] = AdjType.TypeXY;
+                            Objs[objIndex].spt[sptIndex].ahIdX[ptIndex] = wkAdjs.id;
                             break;
                         case AdjType.TypeY:
-                            Objs[p1].spt[p2].adjType[p3] = AdjType.TypeXY;
-                            Objs[p1].spt[p2].ahIdY[p3] = as1.id;
+                            Objs[objIndex].spt[sptIndex].adjType[ptIndex] = AdjType.TypeXY;
+                            Objs[objIndex].spt[sptIndex].ahIdY[ptIndex] = wkAdjs.id;
                             break;
                         case AdjType.TypeXY:
-                            Objs[p1].spt[p2].adjType[p3] = AdjType.TypeXY;
-                            Objs[p1].spt[p2].ahIdX[p3] = as1.id;
-                            Objs[p1].spt[p2].ahIdY[p3] = as1.id;
+                            Objs[objIndex].spt[sptIndex].adjType[ptIndex] = AdjType.TypeXY;
+                            Objs[objIndex].spt[sptIndex].ahIdX[ptIndex] = wkAdjs.id;
+                            Objs[objIndex].spt[sptIndex].ahIdY[ptIndex] = wkAdjs.id;
                             break;
                         case AdjType.TypeA:
-                            Objs[p1].spt[p2].adjType[p3] = AdjType.TypeAR;
-                            Objs[p1].spt[p2].ahIdX[p3] = as1.id;
+                            Objs[objIndex].spt[sptIndex].adjType[ptIndex] = AdjType.TypeAR;
+                            Objs[objIndex].spt[sptIndex].ahIdX[ptIndex] = wkAdjs.id;
                             break;
                         case AdjType.TypeR:
-                            Objs[p1].spt[p2].adjType[p3] = AdjType.TypeAR;
-                            Objs[p1].spt[p2].ahIdY[p3] = as1.id;
+                            Objs[objIndex].spt[sptIndex].adjType[ptIndex] = AdjType.TypeAR;
+                            Objs[objIndex].spt[sptIndex].ahIdY[ptIndex] = wkAdjs.id;
                             break;
                         case AdjType.TypeAR:
-                            Objs[p1].spt[p2].adjType[p3] = AdjType.TypeAR;
-                            Objs[p1].spt[p2].ahIdX[p3] = as1.id;
-                            Objs[p1].spt[p2].ahIdY[p3] = as1.id;
+                            Objs[objIndex].spt[sptIndex].adjType[ptIndex] = AdjType.TypeAR;
+                            Objs[objIndex].spt[sptIndex].ahIdX[ptIndex] = wkAdjs.id;
+                            Objs[objIndex].spt[sptIndex].ahIdY[ptIndex] = wkAdjs.id;
                             break;
                     }
 
                 }
 
                 // Refreshes the binding tab so the lists and canvas show the new state.
-                ShowSelectedHandle2();
+                ShowSelectedHandleT();
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                System.Windows.MessageBox.Show(e1.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(ex.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
         }
@@ -392,9 +391,9 @@ namespace OfficeShapeTool
             {
                 ReDraw();
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                System.Windows.MessageBox.Show(e1.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(ex.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
             }
     }
 
@@ -456,13 +455,13 @@ namespace OfficeShapeTool
                         {
                             ListBoxT4.SelectedIndex = 0;
                         }
-                        ShowSelectedHandle2();
+                        ShowSelectedHandleT();
                         break;
                 }
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                System.Windows.MessageBox.Show(e1.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(ex.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
             }
 }
 
@@ -796,8 +795,8 @@ namespace OfficeShapeTool
                                     };
                                     // The position is the value of the guides the pos tag refers
                                     // to, not a literal number.
-                                    sc.pt.X = (double)GetGds2(r1[1]);
-                                    sc.pt.Y = (double)GetGds2(r1[3]);
+                                    sc.pt.X = GetGds2(r1[1]);
+                                    sc.pt.Y = GetGds2(r1[3]);
                                     sc.adjType = AdjType.TypeOther;
                                     sc.ahIdX = sc.ahIdY = -1;
                                     sc.numeX = sc.numeY = 1;

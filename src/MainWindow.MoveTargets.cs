@@ -33,8 +33,8 @@ namespace OfficeShapeTool
                 double adjY = 0;
                 double adjMinY = 0;
                 double adjMaxY = 0;
-                bool xyMode = false;
-                bool polarMode = false;
+                bool angleMode = false;
+                bool radiusMode = false;
 
                 // The list holds handle ids, not indexes into Adjs, so the matching entry is
                 // searched for; if none matches every value stays at zero and both modes stay off.
@@ -53,11 +53,11 @@ namespace OfficeShapeTool
                         // first and the radius type only the second.
                         if (adj.adjType == AdjType.TypeA || adj.adjType == AdjType.TypeAR)
                         {
-                            xyMode = true;
+                            angleMode = true;
                         }
                         if (adj.adjType == AdjType.TypeR || adj.adjType == AdjType.TypeAR)
                         {
-                            polarMode = true;
+                            radiusMode = true;
                         }
                         break;
                     }
@@ -81,8 +81,8 @@ namespace OfficeShapeTool
                 TextBoxB5.Text = string.Format("{0:##0.0}", SliderB5.Value / 10);
                 SliderB6.Value = 1000 * adjMaxY / l;
                 TextBoxB6.Text = string.Format("{0:##0.0}", SliderB6.Value / 10);
-                CheckBoxB1.IsChecked = xyMode;
-                CheckBoxB2.IsChecked = polarMode;
+                CheckBoxB1.IsChecked = angleMode;
+                CheckBoxB2.IsChecked = radiusMode;
 
                 ReDraw();
             }
@@ -297,7 +297,7 @@ namespace OfficeShapeTool
                 // tabs do not rebuild it.
                 if (TabControl1.SelectedIndex == 4)
                 {
-                    ShowSelectedHandle2();
+                    ShowSelectedHandleT();
                 }
 
             }
@@ -308,7 +308,7 @@ namespace OfficeShapeTool
         }
 
         // 座標編集対象の選択変更イベント
-        public void ShowSelectedHandle2()
+        public void ShowSelectedHandleT()
         {
             try
             {
@@ -318,11 +318,9 @@ namespace OfficeShapeTool
                     return;
                 }
 
-                SpAdjs wkAdjs = new SpAdjs();
-
                 int selId = int.Parse(ListBoxT1.SelectedItem.ToString());
                 // GetAdjById gives an index into Adjs for the selected id.
-                wkAdjs = Adjs[GetAdjById(selId)];
+                SpAdjs wkAdjs = Adjs[GetAdjById(selId)];
                 AdjType adjType = wkAdjs.adjType;
 
                 switch(adjType)
@@ -557,17 +555,17 @@ namespace OfficeShapeTool
                 // A point not found in Cxns is drawn black, while a found one is drawn lime to
                 // show it is now linked.
                 SolidColorBrush br = Brushes.Black;
-                SpCxns sptWk = new SpCxns();
+                SpCxns cxnsWk = new SpCxns();
                 foreach (SpCxns chk in Cxns)
                 {
                     if (ListBoxT2.SelectedItem.ToString() == chk.id.ToString())
                     {
-                        sptWk = chk;
+                        cxnsWk = chk;
                         br = Brushes.Lime;
                         break;
                     }
                 }
-                DrawRect(sptWk.pt, br);
+                DrawRect(cxnsWk.pt, br);
 
                 // The item is added and selected in the target list before it is removed from the
                 // source, so the source's selected item is still valid when it is read.
@@ -795,46 +793,43 @@ namespace OfficeShapeTool
                     && (parent.GetType() == typeof(System.Windows.Controls.ContentPresenter)
                         || parent.GetType() == typeof(System.Windows.Controls.ListBoxItem)))
                 {
-                    SpAdjs wkAdjs = new SpAdjs();
-
                     int selId = int.Parse(ListBoxT1.SelectedItem.ToString());
-                    wkAdjs = Adjs[GetAdjById(selId)];
+                    SpAdjs wkAdjs = Adjs[GetAdjById(selId)];
 
                     // With several items selected the dialog starts from 1/1 on both axes; with
                     // one item it starts from that item's current fractions.
-                    int adjNeme = 1;
+                    int adjNumeX = 1;
                     int adjDenomX = 1;
-                    int adjNemeY = 1;
+                    int adjNumeY = 1;
                     int adjDenomY = 1;
 
                     if (ListBoxT3.SelectedItems.Count == 1)
                     {
-                        SpCxns wkCxns = new SpCxns();
-                        int adjIndex = 0;
+                        int cxnsIndex = 0;
                         // If no entry matches, index 0 stays in use and the first connection
                         // point's fractions are shown.
                         for (int ix = 0; ix < Cxns.Count; ix++)
                         {
                             if (ListBoxT3.SelectedItem.ToString() == Cxns[ix].id.ToString())
                             {
-                                adjIndex = ix;
+                                cxnsIndex = ix;
                                 break;
                             }
                         }
-                        adjNeme = Cxns[adjIndex].numeX;
-                        adjDenomX = Cxns[adjIndex].denomX;
-                        adjNemeY = Cxns[adjIndex].numeY;
-                        adjDenomY = Cxns[adjIndex].denomY;
+                        adjNumeX = Cxns[cxnsIndex].numeX;
+                        adjDenomX = Cxns[cxnsIndex].denomX;
+                        adjNumeY = Cxns[cxnsIndex].numeY;
+                        adjDenomY = Cxns[cxnsIndex].denomY;
                     }
 
                     // The dialog gets the handle type so it can tell which axes apply.
-                    RatioDialog window = new RatioDialog(wkAdjs.adjType, adjNeme, adjDenomX, adjNemeY, adjDenomY);
+                    RatioDialog window = new RatioDialog(wkAdjs.adjType, adjNumeX, adjDenomX, adjNumeY, adjDenomY);
                     window.Owner = Window.GetWindow(this);
 
                     var ret = window.ShowDialog();
                     if (ret == true)
                     {
-                        (adjNeme, adjDenomX, adjNemeY, adjDenomY) = window.GetValues();
+                        (adjNumeX, adjDenomX, adjNumeY, adjDenomY) = window.GetValues();
 
                         // One dialog result is written to every selected item, so a
                         // multi-selection sets them all to the same fractions.
@@ -844,9 +839,9 @@ namespace OfficeShapeTool
                             {
                                 if (itemSelected.ToString() == Cxns[ix].id.ToString())
                                 {
-                                    Cxns[ix].numeX = adjNeme;
+                                    Cxns[ix].numeX = adjNumeX;
                                     Cxns[ix].denomX = adjDenomX;
-                                    Cxns[ix].numeY = adjNemeY;
+                                    Cxns[ix].numeY = adjNumeY;
                                     Cxns[ix].denomY = adjDenomY;
                                     break;
                                 }
@@ -876,14 +871,12 @@ namespace OfficeShapeTool
                     && (parent.GetType() == typeof(System.Windows.Controls.ContentPresenter)
                         || parent.GetType() == typeof(System.Windows.Controls.ListBoxItem)))
                 {
-                    SpAdjs wkAdjs = new SpAdjs();
-
                     int selId = int.Parse(ListBoxT1.SelectedItem.ToString());
-                    wkAdjs = Adjs[GetAdjById(selId)];
+                    SpAdjs wkAdjs = Adjs[GetAdjById(selId)];
 
-                    int adjNeme = 1;
+                    int adjNumeX = 1;
                     int adjDenomX = 1;
-                    int adjNemeY = 1;
+                    int adjNumeY = 1;
                     int adjDenomY = 1;
 
                     // For a single point its current fractions are loaded into the dialog; a
@@ -895,19 +888,19 @@ namespace OfficeShapeTool
                         int sptIndex = int.Parse(work.Substring(3, 3));
                         int ptIndex = int.Parse(work.Substring(6, 1));
 
-                        adjNeme = Objs[objIndex].spt[sptIndex].numeX[ptIndex];
+                        adjNumeX = Objs[objIndex].spt[sptIndex].numeX[ptIndex];
                         adjDenomX = Objs[objIndex].spt[sptIndex].denomX[ptIndex];
-                        adjNemeY = Objs[objIndex].spt[sptIndex].numeY[ptIndex];
+                        adjNumeY = Objs[objIndex].spt[sptIndex].numeY[ptIndex];
                         adjDenomY = Objs[objIndex].spt[sptIndex].denomY[ptIndex];
 
                     }
-                    RatioDialog window = new RatioDialog(wkAdjs.adjType, adjNeme, adjDenomX, adjNemeY, adjDenomY);
+                    RatioDialog window = new RatioDialog(wkAdjs.adjType, adjNumeX, adjDenomX, adjNumeY, adjDenomY);
                     window.Owner = Window.GetWindow(this);
 
                     var ret = window.ShowDialog();
                     if (ret == true)
                     {
-                        (adjNeme, adjDenomX, adjNemeY, adjDenomY) = window.GetValues();
+                        (adjNumeX, adjDenomX, adjNumeY, adjDenomY) = window.GetValues();
 
                         // Each selected string is parsed again to find its point, since items hold
                         // only the encoded index text.
@@ -918,9 +911,9 @@ namespace OfficeShapeTool
                             int sptIndex = int.Parse(work.Substring(3, 3));
                             int ptIndex = int.Parse(work.Substring(6, 1));
 
-                            Objs[objIndex].spt[sptIndex].numeX[ptIndex] = adjNeme;
+                            Objs[objIndex].spt[sptIndex].numeX[ptIndex] = adjNumeX;
                             Objs[objIndex].spt[sptIndex].denomX[ptIndex] = adjDenomX;
-                            Objs[objIndex].spt[sptIndex].numeY[ptIndex] = adjNemeY;
+                            Objs[objIndex].spt[sptIndex].numeY[ptIndex] = adjNumeY;
                             Objs[objIndex].spt[sptIndex].denomY[ptIndex] = adjDenomY;
                         }
                     }

@@ -77,20 +77,20 @@ namespace OfficeShapeTool
                 // drops whatever the template page already holds. Phase 2 keeps the
                 // presentation:notes tag and everything after it, which closes the page and the
                 // document.
-                int phas = 0; // 現在のフェーズ
+                int phase = 0; // 現在のフェーズ
                 string content = "";
                 string notes = "";
                 foreach (string line in lines)
                 {
                     if (line.Length == 0) { continue; }
-                    switch (phas)
+                    switch (phase)
                     {
                         case 0:
                             content += line;
-                            if (line.StartsWith("<draw:page ")) { phas = 1; }
+                            if (line.StartsWith("<draw:page ")) { phase = 1; }
                             break;
                         case 1:
-                            if (line.StartsWith("<presentation:notes ")) { phas = 2; notes += line; }
+                            if (line.StartsWith("<presentation:notes ")) { phase = 2; notes += line; }
                             break;
                         default:
                             notes += line;
@@ -287,7 +287,7 @@ namespace OfficeShapeTool
                 }
                 for (int ni = 0; ni < Cxns.Count; ni++)
                 {
-                    string sno0 = ni.ToString();
+                    string suffix = ni.ToString();
                     if (Cxns[ni].adjType != AdjType.TypeAR || (Cxns[ni].ahIdX < 0 && Cxns[ni].ahIdY < 0))
                     {
                         if (Cxns[ni].ahIdX >= 0)
@@ -295,33 +295,33 @@ namespace OfficeShapeTool
                             // A linked connection point moves by the handle's movement times
                             // numeX/denomX. Example: with numeX 1 and denomX 2, a 100-unit drag
                             // moves the point 50.
-                            xml += "<draw:equation draw:name=\"adjcalc1X" + sno0
+                            xml += "<draw:equation draw:name=\"adjcalc1X" + suffix
                                 + "\" draw:formula=\"?adjmoveX" + adjsi[Cxns[ni].ahIdX]
                                 + " * " + Cxns[ni].numeX + " / " + Cxns[ni].denomX
                                 + "\"/>\n";
-                            xml += "<draw:equation draw:name=\"connsiteX" + sno0
-                                + "\" draw:formula=\"" + GetMerginedPoint(Cxns[ni].pt.X, 'X') + " + ?adjcalc1X" + sno0
+                            xml += "<draw:equation draw:name=\"connsiteX" + suffix
+                                + "\" draw:formula=\"" + GetMerginedPoint(Cxns[ni].pt.X, 'X') + " + ?adjcalc1X" + suffix
                                 + "\"/>\n";
                         }
                         else
                         {
-                            xml += "<draw:equation draw:name=\"connsiteX" + sno0
+                            xml += "<draw:equation draw:name=\"connsiteX" + suffix
                                 + "\" draw:formula=\"" + GetMerginedPoint(Cxns[ni].pt.X, 'X')
                                 + "\"/>\n";
                         }
                         if (Cxns[ni].ahIdY >= 0)
                         {
-                            xml += "<draw:equation draw:name=\"adjcalc1Y" + sno0
+                            xml += "<draw:equation draw:name=\"adjcalc1Y" + suffix
                                 + "\" draw:formula=\"?adjmoveY" + adjsi[Cxns[ni].ahIdY]
                                 + " * " + Cxns[ni].numeY + " / " + Cxns[ni].denomY
                                 + "\"/>\n";
-                            xml += "<draw:equation draw:name=\"connsiteY" + sno0
-                                + "\" draw:formula=\"" + GetMerginedPoint(Cxns[ni].pt.Y, 'Y') + " + ?adjcalc1Y" + sno0
+                            xml += "<draw:equation draw:name=\"connsiteY" + suffix
+                                + "\" draw:formula=\"" + GetMerginedPoint(Cxns[ni].pt.Y, 'Y') + " + ?adjcalc1Y" + suffix
                                 + "\"/>\n";
                         }
                         else
                         {
-                            xml += "<draw:equation draw:name=\"connsiteY" + sno0
+                            xml += "<draw:equation draw:name=\"connsiteY" + suffix
                                 + "\" draw:formula=\"" + GetMerginedPoint(Cxns[ni].pt.Y, 'Y')
                                 + "\"/>\n";
                         }
@@ -338,10 +338,10 @@ namespace OfficeShapeTool
                             if (ahX < 0) { ahX = ahY; }
                             // Angle-and-radius points are measured from the centre of the viewBox,
                             // the same centre used as the polar origin of the handles.
-                            xml += "<draw:equation draw:name=\"adjcalc1X" + sno0
+                            xml += "<draw:equation draw:name=\"adjcalc1X" + suffix
                                 + "\" draw:formula=\"" + GetMerginedPoint(Cxns[ni].pt.X, 'X') + " - " + (long)(pathx / 2)
                                 + "\"/>\n";
-                            xml += "<draw:equation draw:name=\"adjcalc1Y" + sno0
+                            xml += "<draw:equation draw:name=\"adjcalc1Y" + suffix
                                 + "\" draw:formula=\"" + GetMerginedPoint(Cxns[ni].pt.Y, 'Y') + " - " + (long)(pathy / 2)
                                 + "\"/>\n";
                             // atan2 returns radians, so the result is converted to degrees to
@@ -349,35 +349,35 @@ namespace OfficeShapeTool
                             // centre gives angle 0 and radius 100. An angle movement of 90 with
                             // ratio 1/1 then places it 100 units below centre, since viewBox y
                             // grows downward.
-                            xml += "<draw:equation draw:name=\"adjcalc1A" + sno0
-                                + "\" draw:formula=\"atan2(?adjcalc1Y" + sno0 + ", ?adjcalc1X" + sno0 + ") * 180 / pi\"/>\n";
-                            xml += "<draw:equation draw:name=\"adjcalc2A" + sno0
+                            xml += "<draw:equation draw:name=\"adjcalc1A" + suffix
+                                + "\" draw:formula=\"atan2(?adjcalc1Y" + suffix + ", ?adjcalc1X" + suffix + ") * 180 / pi\"/>\n";
+                            xml += "<draw:equation draw:name=\"adjcalc2A" + suffix
                                 + "\" draw:formula=\"?adjmoveA" + adjsi[ahX]
                                 + " * " + Cxns[ni].numeX + " / " + Cxns[ni].denomX
                                 + "\"/>\n";
-                            xml += "<draw:equation draw:name=\"adjcalc3A" + sno0
-                                + "\" draw:formula=\"?adjcalc1A" + sno0 + " + ?adjcalc2A" + sno0
+                            xml += "<draw:equation draw:name=\"adjcalc3A" + suffix
+                                + "\" draw:formula=\"?adjcalc1A" + suffix + " + ?adjcalc2A" + suffix
                                 + "\"/>\n";
-                            xml += "<draw:equation draw:name=\"adjcalc1R" + sno0
-                                + "\" draw:formula=\"sqrt(?adjcalc1X" + sno0 + " * ?adjcalc1X" + sno0
-                                + " + ?adjcalc1Y" + sno0 + " * ?adjcalc1Y" + sno0 + ")\"/>\n";
-                            xml += "<draw:equation draw:name=\"adjcalc2R" + sno0
+                            xml += "<draw:equation draw:name=\"adjcalc1R" + suffix
+                                + "\" draw:formula=\"sqrt(?adjcalc1X" + suffix + " * ?adjcalc1X" + suffix
+                                + " + ?adjcalc1Y" + suffix + " * ?adjcalc1Y" + suffix + ")\"/>\n";
+                            xml += "<draw:equation draw:name=\"adjcalc2R" + suffix
                                 + "\" draw:formula=\"?adjmoveR" + adjsi[ahY]
                                 + " * " + Cxns[ni].numeY + " / " + Cxns[ni].denomY
                                 + "\"/>\n";
-                            xml += "<draw:equation draw:name=\"adjcalc3R" + sno0
-                                + "\" draw:formula=\"?adjcalc1R" + sno0 + " + ?adjcalc2R" + sno0
+                            xml += "<draw:equation draw:name=\"adjcalc3R" + suffix
+                                + "\" draw:formula=\"?adjcalc1R" + suffix + " + ?adjcalc2R" + suffix
                                 + "\"/>\n";
                             // The moved point is turned back from polar to x/y offsets from the
                             // centre, converting degrees back to radians for cos and sin.
-                            xml += "<draw:equation draw:name=\"adjmove2X" + sno0
-                                + "\" draw:formula=\"?adjcalc3R" + sno0 + " * cos(?adjcalc3A" + sno0 + " * pi / 180)\"/>\n";
-                            xml += "<draw:equation draw:name=\"adjmove2Y" + sno0
-                                + "\" draw:formula=\"?adjcalc3R" + sno0 + " * sin(?adjcalc3A" + sno0 + " * pi / 180)\"/>\n";
-                            xml += "<draw:equation draw:name=\"connsiteX" + sno0
-                                + "\" draw:formula=\"" + (long)(pathx / 2) + " + ?adjmove2X" + sno0 + "\"/>\n";
-                            xml += "<draw:equation draw:name=\"connsiteY" + sno0
-                                + "\" draw:formula=\"" + (long)(pathy / 2) + " + ?adjmove2Y" + sno0 + "\"/>\n";
+                            xml += "<draw:equation draw:name=\"adjmove2X" + suffix
+                                + "\" draw:formula=\"?adjcalc3R" + suffix + " * cos(?adjcalc3A" + suffix + " * pi / 180)\"/>\n";
+                            xml += "<draw:equation draw:name=\"adjmove2Y" + suffix
+                                + "\" draw:formula=\"?adjcalc3R" + suffix + " * sin(?adjcalc3A" + suffix + " * pi / 180)\"/>\n";
+                            xml += "<draw:equation draw:name=\"connsiteX" + suffix
+                                + "\" draw:formula=\"" + (long)(pathx / 2) + " + ?adjmove2X" + suffix + "\"/>\n";
+                            xml += "<draw:equation draw:name=\"connsiteY" + suffix
+                                + "\" draw:formula=\"" + (long)(pathy / 2) + " + ?adjmove2Y" + suffix + "\"/>\n";
                         }
                     }
                 }

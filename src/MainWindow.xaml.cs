@@ -394,27 +394,27 @@ namespace OfficeShapeTool
                                     fIndex = int.Parse(ListBoxT3.SelectedItem.ToString());
                                 }
 
-                                foreach (var spi in Cxns)
+                                foreach (var cxns in Cxns)
                                 {
                                     foreach (var y in ListBoxT2.Items)
                                     {
-                                        if (int.Parse(y.ToString()) == spi.id)
+                                        if (int.Parse(y.ToString()) == cxns.id)
                                         {
-                                            DrawRect(spi.pt, System.Windows.Media.Brushes.Black);
+                                            DrawRect(cxns.pt, System.Windows.Media.Brushes.Black);
                                             break;
                                         }
                                     }
                                     foreach (var y in ListBoxT3.Items)
                                     {
-                                        if (int.Parse(y.ToString()) == spi.id)
+                                        if (int.Parse(y.ToString()) == cxns.id)
                                         {
-                                            DrawRect(spi.pt, System.Windows.Media.Brushes.Lime);
+                                            DrawRect(cxns.pt, System.Windows.Media.Brushes.Lime);
                                             break;
                                         }
                                     }
-                                    if (fIndex == spi.id)
+                                    if (fIndex == cxns.id)
                                     {
-                                        spc = spi;
+                                        spc = cxns;
                                     }
                                 }
                                 // When no Cxns id matches fIndex, spc stays a fresh SpCxns and the
@@ -452,15 +452,15 @@ namespace OfficeShapeTool
                                 // segment index + one-digit point index, as built in
                                 // IsListBoxT45Item; e.g. "s01003" + "2" reads object 1, segment 3,
                                 // point 2. Substring positions depend on that exact width.
-                                int spi = int.Parse(sInfo.Substring(1, 2));
-                                int sxi = int.Parse(sInfo.Substring(3, 3));
-                                int syi = int.Parse(sInfo.Substring(6, 1));
+                                int objIndex = int.Parse(sInfo.Substring(1, 2));
+                                int sptIndex = int.Parse(sInfo.Substring(3, 3));
+                                int ptIndex = int.Parse(sInfo.Substring(6, 1));
                                 for (i = 0; i < Objs.Count; i++)
                                 {
                                     for (j = 0; j < Objs[i].spt.Count; j++)
                                     {
-                                        int NonFlag = 0;
-                                        int OnOffFlag = 0;
+                                        int line01Flag = 0;
+                                        int line23Flag = 0;
                                         // The start point pt[0] is checked only on the first
                                         // segment of each object; later segments begin where the
                                         // previous one ended.
@@ -469,12 +469,12 @@ namespace OfficeShapeTool
                                             if (IsListBoxT45Item(ListBoxT4, i, j, 0))
                                             {
                                                 DrawRect(Objs[i].spt[j].pt[0], System.Windows.Media.Brushes.Black);
-                                                NonFlag++;
+                                                line01Flag++;
                                             }
                                             if (IsListBoxT45Item(ListBoxT5, i, j, 0))
                                             {
                                                 DrawRect(Objs[i].spt[j].pt[0], System.Windows.Media.Brushes.Lime);
-                                                NonFlag++;
+                                                line01Flag++;
                                             }
                                         }
                                         switch (Objs[i].spt[j].type)
@@ -495,25 +495,25 @@ namespace OfficeShapeTool
                                                 if (IsListBoxT45Item(ListBoxT4, i, j, 1))
                                                 {
                                                     DrawRect(Objs[i].spt[j].pt[1], System.Windows.Media.Brushes.LightSkyBlue);
-                                                    // NonFlag reaching 2 marks the first control point
-                                                    // as listed, so its handle line to pt[0] is drawn;
-                                                    // OnOffFlag does the same for pt[2] and pt[3].
-                                                    NonFlag = 2;
+                                                    // line01Flag reaching 2 marks the first control
+                                                    // point as listed, so its handle line to pt[0] is
+                                                    // drawn; line23Flag does the same for pt[2] and pt[3].
+                                                    line01Flag = 2;
                                                 }
                                                 if (IsListBoxT45Item(ListBoxT5, i, j, 1))
                                                 {
                                                     DrawRect(Objs[i].spt[j].pt[1], System.Windows.Media.Brushes.Lime);
-                                                    NonFlag = 2;
+                                                    line01Flag = 2;
                                                 }
                                                 if (IsListBoxT45Item(ListBoxT4, i, j, 2))
                                                 {
                                                     DrawRect(Objs[i].spt[j].pt[2], System.Windows.Media.Brushes.LightSkyBlue);
-                                                    OnOffFlag = 2;
+                                                    line23Flag = 2;
                                                 }
                                                 if (IsListBoxT45Item(ListBoxT5, i, j, 2))
                                                 {
                                                     DrawRect(Objs[i].spt[j].pt[2], System.Windows.Media.Brushes.Lime);
-                                                    OnOffFlag = 2;
+                                                    line23Flag = 2;
                                                 }
                                                 if (IsListBoxT45Item(ListBoxT4, i, j, 3))
                                                 {
@@ -523,11 +523,11 @@ namespace OfficeShapeTool
                                                 {
                                                     DrawRect(Objs[i].spt[j].pt[3], System.Windows.Media.Brushes.Lime);
                                                 }
-                                                if (NonFlag == 2)
+                                                if (line01Flag == 2)
                                                 {
                                                     DrawLine(Objs[i].spt[j].pt[0], Objs[i].spt[j].pt[1], System.Windows.Media.Brushes.LightSkyBlue);
                                                 }
-                                                if (OnOffFlag == 2)
+                                                if (line23Flag == 2)
                                                 {
                                                     DrawLine(Objs[i].spt[j].pt[2], Objs[i].spt[j].pt[3], System.Windows.Media.Brushes.LightSkyBlue);
                                                 }
@@ -537,8 +537,8 @@ namespace OfficeShapeTool
                                         }
                                     }
                                 }
-                                LineX.X2 = LineX.X1 = GetCanvasX(Objs[spi].spt[sxi].pt[syi].X);
-                                LineY.Y2 = LineY.Y1 = GetCanvasY(Objs[spi].spt[sxi].pt[syi].Y);
+                                LineX.X2 = LineX.X1 = GetCanvasX(Objs[objIndex].spt[sptIndex].pt[ptIndex].X);
+                                LineY.Y2 = LineY.Y1 = GetCanvasY(Objs[objIndex].spt[sptIndex].pt[ptIndex].Y);
                                 if (Canvas1.Children.IndexOf(LineX) < 0)
                                 {
                                     Canvas1.Children.Add(LineX);
@@ -630,10 +630,10 @@ namespace OfficeShapeTool
             // Fixed-width format keeps the string parseable by position in ReDraw: oid 1, sid 3,
             // pid 2 gives "s010032". An oid above 99 or sid above 999 widens the field and shifts
             // every later substring.
-            string ttt = string.Format("s{0:00}{1:000}{2:0}", oid, sid, pid);
+            string key = string.Format("s{0:00}{1:000}{2:0}", oid, sid, pid);
             foreach (var j in listBox.Items)
             {
-                if (j.ToString() == ttt)
+                if (j.ToString() == key)
                 {
                     return true;
                 }
