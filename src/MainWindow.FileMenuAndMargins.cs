@@ -32,7 +32,6 @@ namespace OfficeShapeTool
                 // overwritten by default.
                 string tmp_name = Path.GetFileNameWithoutExtension(FileName) + "_a";
                 string tmp_extension = Path.GetExtension(FileName);
-                string tmp_path = Path.Combine(tmp_folder, tmp_name + tmp_extension);
 
                 var dialog = new SaveFileDialog();
                 dialog.InitialDirectory = tmp_folder;
@@ -41,7 +40,7 @@ namespace OfficeShapeTool
                 dialog.FilterIndex = 1;
                 if (dialog.ShowDialog() == true)
                 {
-                    tmp_path = dialog.FileName;
+                    string tmp_path = dialog.FileName;
                     // The pptx is zipped from the temp folder next to the executable. slide1.xml
                     // inside that folder is overwritten in place, so the folder always holds the
                     // last saved shape.

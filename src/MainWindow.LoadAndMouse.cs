@@ -377,7 +377,7 @@ namespace OfficeShapeTool
                                         {
                                             SpPoints sptTemp2 = NewSpPoint();
                                             sptTemp2.parentId = MaxObjId;
-                                            sptTemp2.type = OfficeShapeTool.Type.TypeLine;
+                                            sptTemp2.type = Type.TypeLine;
                                             sptTemp2.pt[0] = pt4[i - 1];
                                             sptTemp2.pt[1] = pt4[i];
                                             Objs[MaxObjId].spt.Add(sptTemp2);
@@ -385,7 +385,7 @@ namespace OfficeShapeTool
 
                                         SpPoints sptTemp3 = NewSpPoint();
                                         sptTemp3.parentId = MaxObjId;
-                                        sptTemp3.type = OfficeShapeTool.Type.TypeClose;
+                                        sptTemp3.type = Type.TypeClose;
                                         sptTemp3.pt[0] = pt4[3];
                                         sptTemp3.pt[1] = pt4[0];
                                         Objs[MaxObjId].spt.Add(sptTemp3);
@@ -487,7 +487,7 @@ namespace OfficeShapeTool
                     if (Gds2.ContainsKey("adjcalc2A" + tempKey))
                     {
                         SpGds2 tempGds2 = Gds2["adjcalc2A" + tempKey];
-                        spt1.adjType[index] = OfficeShapeTool.AdjType.TypeAR;
+                        spt1.adjType[index] = AdjType.TypeAR;
                         spt1.ahIdX[index] = getIdMode(tempGds2.val1).id;
                         spt1.numeX[index] = int.Parse(tempGds2.val2);
                         spt1.denomX[index] = int.Parse(tempGds2.val3);
@@ -495,7 +495,7 @@ namespace OfficeShapeTool
                     else if (Gds2.ContainsKey("adjcalc1X" + tempKey))
                     {
                         SpGds2 tempGds2 = Gds2["adjcalc1X" + tempKey];
-                        spt1.adjType[index] = OfficeShapeTool.AdjType.TypeXY;
+                        spt1.adjType[index] = AdjType.TypeXY;
                         spt1.ahIdX[index] = getIdMode(tempGds2.val1).id;
                         spt1.numeX[index] = int.Parse(tempGds2.val2);
                         spt1.denomX[index] = int.Parse(tempGds2.val3);
@@ -509,7 +509,7 @@ namespace OfficeShapeTool
                     if (Gds2.ContainsKey("adjcalc2R" + tempKey))
                     {
                         SpGds2 tempGds2 = Gds2["adjcalc2R" + tempKey];
-                        spt1.adjType[index] = OfficeShapeTool.AdjType.TypeAR;
+                        spt1.adjType[index] = AdjType.TypeAR;
                         spt1.ahIdY[index] = getIdMode(tempGds2.val1).id;
                         spt1.numeY[index] = int.Parse(tempGds2.val2);
                         spt1.denomY[index] = int.Parse(tempGds2.val3);
@@ -517,7 +517,7 @@ namespace OfficeShapeTool
                     else if (Gds2.ContainsKey("adjcalc1Y" + tempKey))
                     {
                         SpGds2 tempGds2 = Gds2["adjcalc1Y" + tempKey];
-                        spt1.adjType[index] = OfficeShapeTool.AdjType.TypeXY;
+                        spt1.adjType[index] = AdjType.TypeXY;
                         spt1.ahIdY[index] = getIdMode(tempGds2.val1).id;
                         spt1.numeY[index] = int.Parse(tempGds2.val2);
                         spt1.denomY[index] = int.Parse(tempGds2.val3);
@@ -725,24 +725,24 @@ namespace OfficeShapeTool
                         }
                         if (tempNum[0] != int.MinValue && tempNum[1] != int.MinValue && tempNum[2] != int.MinValue)
                         {
-                            tempObj.num = (int)((double)tempNum[0] * ((double)tempNum[1] / (double)tempNum[2]));
+                            tempObj.num = (int)(tempNum[0] * ((double)tempNum[1] / tempNum[2]));
                         }
                         break;
                     case "cos":     //cos
                         //val1*cos(val2/60000* PI()/180)
-                        tempObj.num = (int)((double)tempNum[0] * Math.Cos(((double)tempNum[1] / 60000) * Math.PI / 180));
+                        tempObj.num = (int)(tempNum[0] * Math.Cos(((double)tempNum[1] / 60000) * Math.PI / 180));
                         break;
                     case "sin":     //sin
                         //val1*sin(val2/60000* PI()/180)
-                        tempObj.num = (int)((double)tempNum[0] * Math.Sin(((double)tempNum[1] / 60000) * Math.PI / 180));
+                        tempObj.num = (int)(tempNum[0] * Math.Sin(((double)tempNum[1] / 60000) * Math.PI / 180));
                         break;
                     case "at2":     //arctan
                         //ATAN2(val2,val1)*180/PI()*60000
-                        tempObj.num = (int)(Math.Atan2((double)tempNum[1], (double)tempNum[0]) * 180 / Math.PI * 60000);
+                        tempObj.num = (int)(Math.Atan2(tempNum[1], tempNum[0]) * 180 / Math.PI * 60000);
                         break;
                     case "mod":     //sqrt
                         //SQRT(val1^2+val2^2+val3^2)
-                        tempObj.num = (int)Math.Sqrt((double)tempNum[0] * (double)tempNum[0] + (double)tempNum[1] * (double)tempNum[1] + (double)tempNum[2] * (double)tempNum[2]);
+                        tempObj.num = (int)Math.Sqrt((double)tempNum[0] * tempNum[0] + (double)tempNum[1] * tempNum[1] + (double)tempNum[2] * tempNum[2]);
                         break;
                 }
 

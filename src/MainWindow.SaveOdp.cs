@@ -32,7 +32,6 @@ namespace OfficeShapeTool
                 string folder = Path.GetDirectoryName(FileName);
                 string filename = Path.GetFileNameWithoutExtension(FileName) + "_a";
                 string fileext = ".odp";
-                string tempfile = Path.Combine(folder, filename + fileext);
                 SaveFileDialog sfd = new SaveFileDialog();
                 sfd.InitialDirectory = folder;
                 sfd.FileName = filename + fileext;
@@ -41,7 +40,7 @@ namespace OfficeShapeTool
                 // If the dialog is cancelled, the method returns before anything on disk is
                 // touched.
                 if (sfd.ShowDialog() != true) { return; }
-                tempfile = sfd.FileName;
+                string tempfile = sfd.FileName;
 
                 // temp2フォルダを削除して、新規作成する。
                 string temp = Path.Combine(ExeFolder, "temp2");
@@ -520,7 +519,7 @@ namespace OfficeShapeTool
                 // Passing false keeps content.xml and the other entries at the archive root rather
                 // than under a temp2 folder.
                 ZipFile.CreateFromDirectory(
-                    Path.Combine(ExeFolder, "temp2"),
+                    temp,
                     tempfile,
                     System.IO.Compression.CompressionLevel.Optimal,
                     false
