@@ -770,7 +770,7 @@ namespace OfficeShapeTool
             // If the button was released while the pointer was outside the window, the selection
             // is finished here using the last clamped position in BPos.
             if (TabControl1.SelectedIndex == 4 && isAreaSelecting == true && e.LeftButton == MouseButtonState.Released)
-            {       //エディットポイントの条件付き変形テストで範囲選択ドラッグ中で
+            {       //オートシェイプ編集モードで範囲選択ドラッグ中で
                 //マウスが押されていないときは範囲終了
                 SelectArea.Width = Math.Abs(BPos.X - SelectAreaSt.X);
                 SelectArea.Height = Math.Abs(BPos.Y - SelectAreaSt.Y);
@@ -828,7 +828,7 @@ namespace OfficeShapeTool
                 return;
             }
 
-            if (TabControl1.SelectedIndex == 4)     //エディットポイントの条件付き変形テストの時
+            if (TabControl1.SelectedIndex == 4)     //オートシェイプ編集モードの時
             {
                 System.Windows.Point p = e.GetPosition(Canvas1);
                 // The menu is offered only when the right click is inside the current selection.
@@ -909,7 +909,7 @@ namespace OfficeShapeTool
                 return;
             }
 
-            if (TabControl1.SelectedIndex == 4)     //エディットポイントの条件付き変形テストの時
+            if (TabControl1.SelectedIndex == 4)     //オートシェイプ編集モードの時
             {
                 SelectAreaSt = p;
                 isAreaSelecting = true;
@@ -950,7 +950,7 @@ namespace OfficeShapeTool
             System.Windows.Point p = e.GetPosition(Canvas1);
             switch (TabControl1.SelectedIndex)
             {
-                case 0:     //第4回の図形編集処理の頂点編集の時
+                case 0:     //余白編集モードの時
                     {
 
                         // Centre editing is turned off while a background picture is loaded.
@@ -1013,31 +1013,28 @@ namespace OfficeShapeTool
                         }
                     }
                     break;
-                case 1:     //第4回の図形編集処理の書式オータ実験の時
+                case 1:     //接続位置編集モードの時
                     {
                         if (p.X >= 0 && p.Y >= 0 && p.X <= Waku.Width && p.Y <= Waku.Height)
                         {
-                            //12000でかかれていることがあるのでサンプルテキスト上では書き換えていません
                             SliderP1.Value = (p.X / Waku.Width) * 1000;
                             SliderP2.Value = (p.Y / Waku.Height) * 1000;
                         }
                     }
                     break;
-                case 2:     //第4回の図形編集処理の調整ハンドル実験の時
+                case 2:     //直交座標調整モードの時
                     {
                         if (p.X >= 0 && p.Y >= 0 && p.X <= Waku.Width && p.Y <= Waku.Height)
                         {
-                            //12000でかかれていることがあるのでサンプルテキスト上では書き換えていません
                             SliderA1.Value = (p.X / Waku.Width) * 1000;
                             SliderA4.Value = (p.Y / Waku.Height) * 1000;
                         }
                     }
                     break;
-                case 3:     //第4回の図形編集処理のリピータ実験の時
+                case 3:     //極座標調整モードの時
                     {
                         if (p.X >= 0 && p.Y >= 0 && p.X <= Waku.Width && p.Y <= Waku.Height)
                         {
-                            //12000でかかれていることがあるのでサンプルテキスト上では書き換えていません
                             //中心からマウスまでの角度
                             double wA = (180 * Math.Atan2(p.Y - Waku.Height / 2, p.X - Waku.Width / 2) / Math.PI) * 10;
                             if (wA < 0)
@@ -1052,13 +1049,12 @@ namespace OfficeShapeTool
                             //マウスから中心までの距離
                             double wTargetPoint = Math.Sqrt(Math.Pow(p.X - Waku.Width / 2, 2) + Math.Pow(p.Y - Waku.Height / 2, 2));
 
-                            //12000でかかれていることがあるのでサンプルテキスト上では書き換えていません
                             SliderB4.Value = 1000 * wTargetPoint / wBasePoint;
 
                         }
                     }
                     break;
-                case 4:     //第4回の図形編集処理の条件付き変形実験の時
+                case 4:     //オートシェイプ編集モードの時
                     {
                         if (isAreaSelecting == true)
                         {       //選択中の場合ドラッグは終了
@@ -1100,7 +1096,7 @@ namespace OfficeShapeTool
         /// </summary>
         private bool IsWithinArea(Point pos)
         {
-            //エディットポイントの条件付き変形テストで対象のポイントが範囲内かどうかチェックする処理
+            //オートシェイプ編集モードで対象のポイントが範囲内かどうかチェックする処理
             double wSX = SelectAreaSt.X / Ratio - LeftMergin;
             double wSY = SelectAreaSt.Y / Ratio - TopMergin;
             double wEX = (SelectAreaSt.X + SelectArea.Width) / Ratio - LeftMergin;
