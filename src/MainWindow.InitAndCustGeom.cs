@@ -395,9 +395,9 @@ namespace OfficeShapeTool
             {
                 MessageBox.Show(ex.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
             }
-    }
+        }
 
-    private void TabControl1_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void TabControl1_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             try
             {
@@ -463,13 +463,13 @@ namespace OfficeShapeTool
             {
                 MessageBox.Show(ex.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
             }
-}
+        }
 
-    /// <summary>
-    /// Deletes the extraction folders made while reading files. Deleting recursively removes
-    /// whatever is inside them.
-    /// </summary>
-    private void Window_Closed(object sender, EventArgs e)
+        /// <summary>
+        /// Deletes the extraction folders made while reading files. Deleting recursively removes
+        /// whatever is inside them.
+        /// </summary>
+        private void Window_Closed(object sender, EventArgs e)
         {
             //展開フォルダの削除
 
