@@ -45,7 +45,7 @@ namespace OfficeShapeTool
                     // inside that folder is overwritten in place, so the folder always holds the
                     // last saved shape.
                     string temp_folder = Path.Combine(ExeFolder, "temp");
-                    string save_name = Path.Combine(ExeFolder, @"temp\ppt\slides\slide1.xml");
+                    string save_name = Path.Combine(temp_folder, @"ppt\slides\slide1.xml");
 
                     // slide1.xml値生成(ヘッダ部)
 

@@ -265,7 +265,6 @@ namespace OfficeShapeTool
             {
 
                 int StatusMode = 0;            //0 blipまで
-                int ArraySkip = 0;             //次の処理に進むまでのスキップ数
 
                 double wstart_per = 0;          //左開始位置
                 double hstart_per = 0;          //上開始位置
@@ -389,11 +388,6 @@ namespace OfficeShapeTool
                                         sptTemp3.pt[0] = pt4[3];
                                         sptTemp3.pt[1] = pt4[0];
                                         Objs[MaxObjId].spt.Add(sptTemp3);
-                                    }
-
-                                    if (ArraySkip >= 0)
-                                    {
-                                        ArraySkip--;
                                     }
                                 }
 

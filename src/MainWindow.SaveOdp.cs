@@ -67,7 +67,7 @@ namespace OfficeShapeTool
                 ZipFile.ExtractToDirectory(tempZip, temp);
                 System.IO.File.Delete(tempZip);
 
-                string tempContent = Path.Combine(ExeFolder, "temp2\\content.xml");
+                string tempContent = Path.Combine(temp, "content.xml");
                 // Breaking after every '>' puts each tag on its own line, so the StartsWith checks
                 // below can find tags by their opening text. The file's own newlines are also
                 // split points and are dropped, and empty pieces are skipped below.

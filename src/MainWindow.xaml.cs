@@ -290,11 +290,10 @@ namespace OfficeShapeTool
 
                         // 選択している接続位置を赤で描画
                         double a, b;
-                        // Guide lines are placed in canvas units, while a and b are then
-                        // recomputed in shape units for DrawRect, which adds the margin back and
-                        // scales by Ratio.
-                        LineX.X2 = LineX.X1 = a = SliderP1.Value / 1000 * Waku.Width;
-                        LineY.Y2 = LineY.Y1 = b = SliderP2.Value / 1000 * Waku.Height;
+                        // Guide lines are placed in canvas units, while a and b are computed in
+                        // shape units for DrawRect, which adds the margin back and scales by Ratio.
+                        LineX.X2 = LineX.X1 = SliderP1.Value / 1000 * Waku.Width;
+                        LineY.Y2 = LineY.Y1 = SliderP2.Value / 1000 * Waku.Height;
                         // Slider values run on a 0 to 1000 scale across the full width including
                         // margins; subtracting LeftMergin turns that into shape coordinates, e.g.
                         // slider 500, PathPt.X 800, margins 100 each gives 500 * 1000 / 1000 - 100
@@ -321,8 +320,8 @@ namespace OfficeShapeTool
                                 DrawRect(new Point(adjs.initX, adjs.initY), System.Windows.Media.Brushes.Black);
                             }
                         }
-                        LineX.X2 = LineX.X1 = a = SliderA1.Value / 1000 * Waku.Width;
-                        LineY.Y2 = LineY.Y1 = b = SliderA4.Value / 1000 * Waku.Height;
+                        LineX.X2 = LineX.X1 = SliderA1.Value / 1000 * Waku.Width;
+                        LineY.Y2 = LineY.Y1 = SliderA4.Value / 1000 * Waku.Height;
                         // 調整値を赤でDraw
                         a = SliderA1.Value * (PathPt.X + LeftMergin + RightMergin) / 1000 - LeftMergin;
                         b = SliderA4.Value * (PathPt.Y + TopMergin + BottomMergin) / 1000 - TopMergin;
@@ -664,7 +663,7 @@ namespace OfficeShapeTool
 
                     ZipFile.ExtractToDirectory(FileName, srcFolder);
                     // Only the first slide of the extracted file is read.
-                    string nextFile = Path.Combine(ExeFolder, @"temp\ppt\slides\slide1.xml");
+                    string nextFile = Path.Combine(srcFolder, @"ppt\slides\slide1.xml");
                     SetObject(nextFile);
 
                     foreach (var cxns in Cxns)
