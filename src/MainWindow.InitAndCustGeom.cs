@@ -498,15 +498,15 @@ namespace OfficeShapeTool
         {
             try
             {
-                // cnt is the section state and only ever moves forward. 0 is text before spPr
+                // section is the parse state and only ever moves forward. 0 is text before spPr
                 // (collected into Header), 1 is the transform and guide list, 2 is the handle
                 // list, 3 is the connection list, 4 is the path list, and 5 or later is text after
                 // custGeom (collected into Trailer). Lines in states 1 to 4 are parsed into
                 // objects and are not kept as text.
-                int cnt = 0;
-                // cnt2 counts down the points of a cubic Bezier. It is -1 when no Bezier is being
-                // read.
-                int cnt2 = 0;
+                int section = 0;
+                // bezierCount counts down the points of a cubic Bezier. It is -1 when no Bezier is
+                // being read.
+                int bezierCount = 0;
                 Type type = Type.TypeOther;
                 long cxnAngL = 0;
                 Point ptCur = new Point(0, 0);
@@ -525,12 +525,12 @@ namespace OfficeShapeTool
                         continue;
                     }
 
-                    switch (cnt)
+                    switch (section)
                     {
                         case 0:
                             if (str == "<p:spPr>")
                             {
-                                cnt = 1;
+                                section = 1;
                             }
                             else
                             {
@@ -578,7 +578,7 @@ namespace OfficeShapeTool
                             // move on to handles.
                             if (str == "<a:gdLst/>" || str == "</a:gdLst>")
                             {
-                                cnt = 2;
+                                section = 2;
                             }
                             else if (str.StartsWith("<a:prstGeom "))
                             {
@@ -614,7 +614,7 @@ namespace OfficeShapeTool
                         case 2:
                             if (str == "<a:ahLst/>" || str == "</a:ahLst>")
                             {
-                                cnt = 3;
+                                section = 3;
                             }
                             else if (str.StartsWith("<a:ahXY ") || str.StartsWith("<a:ahPolar "))
                             {
@@ -630,7 +630,7 @@ namespace OfficeShapeTool
 
                                 // The handle id is taken from the name of its first reference
                                 // guide.
-                                ss.id = getIdMode(r1[1]).Item1;
+                                ss.id = getIdMode(r1[1]).id;
 
                                 // More than 7 parts means the tag names guides for both axes,
                                 // making it a two-axis handle.
@@ -774,7 +774,7 @@ namespace OfficeShapeTool
                             // it.
                             if (str == "<a:cxnLst/>" || str == "</a:cxnLst>" || str == "<a:pathLst>")
                             {
-                                cnt = 4;
+                                section = 4;
                             }
                             else
                             {
@@ -790,7 +790,7 @@ namespace OfficeShapeTool
                                     string[] r1 = str.Split('\"');
                                     SpCxns sc = new SpCxns
                                     {
-                                        id = getIdMode(r1[1]).Item1,
+                                        id = getIdMode(r1[1]).id,
                                         ang = cxnAngL,
                                     };
                                     // The position is the value of the guides the pos tag refers
@@ -810,14 +810,14 @@ namespace OfficeShapeTool
                                     if (Gds2.ContainsKey("adjcalc2A" + sc.id.ToString()))
                                     {
                                         sc.adjType = AdjType.TypeAR;
-                                        sc.ahIdX = getIdMode(Gds2["adjcalc2A" + sc.id.ToString()].val1).Item1;
+                                        sc.ahIdX = getIdMode(Gds2["adjcalc2A" + sc.id.ToString()].val1).id;
                                         sc.numeX = int.Parse(Gds2["adjcalc2A" + sc.id.ToString()].val2);
                                         sc.denomX = int.Parse(Gds2["adjcalc2A" + sc.id.ToString()].val3);
                                     }
                                     else if(Gds2.ContainsKey("adjcalc1X" + sc.id.ToString()))
                                     {
                                         sc.adjType = AdjType.TypeXY;
-                                        sc.ahIdX = getIdMode(Gds2["adjcalc1X" + sc.id.ToString()].val1).Item1;
+                                        sc.ahIdX = getIdMode(Gds2["adjcalc1X" + sc.id.ToString()].val1).id;
                                         sc.numeX = int.Parse(Gds2["adjcalc1X" + sc.id.ToString()].val2);
                                         sc.denomX = int.Parse(Gds2["adjcalc1X" + sc.id.ToString()].val3);
                                     }
@@ -825,14 +825,14 @@ namespace OfficeShapeTool
                                     if (Gds2.ContainsKey("adjcalc2R" + sc.id.ToString()))
                                     {
                                         sc.adjType = AdjType.TypeAR;
-                                        sc.ahIdY = getIdMode(Gds2["adjcalc2R" + sc.id.ToString()].val1).Item1;
+                                        sc.ahIdY = getIdMode(Gds2["adjcalc2R" + sc.id.ToString()].val1).id;
                                         sc.numeY = int.Parse(Gds2["adjcalc2R" + sc.id.ToString()].val2);
                                         sc.denomY = int.Parse(Gds2["adjcalc2R" + sc.id.ToString()].val3);
                                     }
                                     else if (Gds2.ContainsKey("adjcalc1Y" + sc.id.ToString()))
                                     {
                                         sc.adjType = AdjType.TypeXY;
-                                        sc.ahIdY = getIdMode(Gds2["adjcalc1Y" + sc.id.ToString()].val1).Item1;
+                                        sc.ahIdY = getIdMode(Gds2["adjcalc1Y" + sc.id.ToString()].val1).id;
                                         sc.numeY = int.Parse(Gds2["adjcalc1Y" + sc.id.ToString()].val2);
                                         sc.denomY = int.Parse(Gds2["adjcalc1Y" + sc.id.ToString()].val3);
                                     }
@@ -846,7 +846,7 @@ namespace OfficeShapeTool
                         case 4:
                             if (str == "</a:custGeom>")
                             {
-                                cnt = 5;
+                                section = 5;
                             }
                             else
                             {
@@ -895,10 +895,10 @@ namespace OfficeShapeTool
                                 if (str.StartsWith("<a:cubicBezTo>"))
                                 {
                                     type = Type.TypeBezier;
-                                    // cnt2 is decremented at the end of every line, including this
-                                    // one. The three control points therefore arrive with cnt2
-                                    // equal to 2, 1 and 0.
-                                    cnt2 = 3;
+                                    // bezierCount is decremented at the end of every line, including
+                                    // this one. The three control points therefore arrive with
+                                    // bezierCount equal to 2, 1 and 0.
+                                    bezierCount = 3;
                                 }
 
                                 if (str.StartsWith("<a:pt "))
@@ -938,7 +938,7 @@ namespace OfficeShapeTool
                                             break;
 
                                         case Type.TypeBezier:
-                                            if (cnt2 == 2)
+                                            if (bezierCount == 2)
                                             {
                                                 spt.parentId = MaxObjId;
                                                 spt.type = Type.TypeBezier;
@@ -952,14 +952,14 @@ namespace OfficeShapeTool
                                                 spt = SetAhToSp(spt, str, 1);
 
                                             }
-                                            if (cnt2 == 1)
+                                            if (bezierCount == 1)
                                             {
                                                 spt.pt[2] = GetPoint(str);
 
                                                 spt = SetAhToSp(spt, str, 2);
 
                                             }
-                                            if (cnt2 == 0)
+                                            if (bezierCount == 0)
                                             {
                                                 spt.pt[3] = GetPoint(str);
 
@@ -975,9 +975,9 @@ namespace OfficeShapeTool
                                 }
 
                                 // The counter stops at -1, so lines after a Bezier leave it there.
-                                if (cnt2 >= 0)
+                                if (bezierCount >= 0)
                                 {
-                                    cnt2--;
+                                    bezierCount--;
                                 }
                             }
                             break;
