@@ -536,25 +536,25 @@ namespace OfficeShapeTool
             );
         }
 
-        //  SlidarB1値変更
+        //  フォーカス取得時  B1
         private void TextBoxB1_GotFocus(object sender, RoutedEventArgs e)
         {
             (LineP.X1, LineP.Y1, LineP.X2, LineP.Y2) = GetPolarPos(SliderB1, SliderB4);
         }
 
-        //  SlidarB4値変更
+        //  フォーカス取得時  B4
         private void TextBoxB4_GotFocus(object sender, RoutedEventArgs e)
         {
             (LineP.X1, LineP.Y1, LineP.X2, LineP.Y2) = GetPolarPos(SliderB1, SliderB4);
         }
 
-        //  SlidarB5値変更
+        //  フォーカス取得時  B5
         private void TextBoxB5_GotFocus(object sender, RoutedEventArgs e)
         {
             (LineP.X1, LineP.Y1, LineP.X2, LineP.Y2) = GetPolarPos(SliderB1, SliderB5);
         }
 
-        //  SlidarB6値変更
+        //  フォーカス取得時  B6
         private void TextBoxB6_GotFocus(object sender, RoutedEventArgs e)
         {
             (LineP.X1, LineP.Y1, LineP.X2, LineP.Y2) = GetPolarPos(SliderB1, SliderB6);
